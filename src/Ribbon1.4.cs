@@ -1,7 +1,6 @@
 namespace ZenbeNo {
     using System;
     using Excel = Microsoft.Office.Interop.Excel;
-    using VBA = Microsoft.Vbe.Interop;
     using Microsoft.Office.Tools.Ribbon;
     using System.Windows.Forms;
 

@@ -16,6 +16,65 @@ namespace ZenbeNo
 
     public partial class Ribbon1 : RibbonBase
     {
+        internal RibbonButton BtnBuildSpeka;
+        internal RibbonButton btnLoadSpec;
+        internal RibbonButton button4;
+        internal RibbonButton Svodnaya;
+        internal RibbonButton AssemblyName;
+        internal RibbonButton PanelName;
+        internal RibbonButton AddRows;
+        internal RibbonButton ImportPrice;
+        internal RibbonButton button8;
+        internal RibbonButton button5;
+
+        public Ribbon1()
+            : base(Globals.Factory.GetRibbonFactory())
+        {
+            InitializeComponent();
+        }
+
+        private void InitializeComponent()
+        {
+            this.tab1 = this.Factory.CreateRibbonTab();
+            this.tab1.Name = "tab1";
+            this.tab1.Label = "ZenbeNo";
+            this.group1 = AddGroup("group1", "Спецификация");
+            this.BtnBuildSpeka = AddButton(this.group1, "BtnBuildSpeka", "Создать спецификацию", this.BtnBuildSpeka_Click);
+            this.btnLoadSpec = AddButton(this.group1, "btnLoadSpec", "Загрузить спецификацию", this.btnLoadSpec_Click);
+            this.button4 = AddButton(this.group1, "button4", "Очистить спецификацию", this.btnClearSpec_Click);
+            this.Svodnaya = AddButton(this.group1, "Svodnaya", "Сводная спецификация", this.Svodnaya_speka);
+            this.group2 = AddGroup("group2", "Разметка");
+            this.AssemblyName = AddButton(this.group2, "AssemblyName", "Заголовок продукта", this.AssemblyName_Click);
+            this.PanelName = AddButton(this.group2, "PanelName", "Заголовок конфигурации", this.PanelName_Click);
+            this.AddRows = AddButton(this.group2, "AddRows", "Вставить строки", this.AddRows_Click);
+            this.group3 = AddGroup("group3", "Прайс и количество");
+            this.ImportPrice = AddButton(this.group3, "ImportPrice", "Загрузить прайс", this.ImportPrice_Click);
+            this.button8 = AddButton(this.group3, "button8", "Обновить количество", this.RefreshPrice_Click);
+            this.group4 = AddGroup("group4", "Инструменты");
+            this.button5 = AddButton(this.group4, "button5", "Конфигуратор", this.button5_Click);
+            this.Tabs.Add(this.tab1);
+            this.Load += new RibbonUIEventHandler(this.Ribbon1_Load);
+        }
+
+        private RibbonGroup AddGroup(string name, string label)
+        {
+            RibbonGroup group = this.Factory.CreateRibbonGroup();
+            group.Name = name;
+            group.Label = label;
+            this.tab1.Groups.Add(group);
+            return group;
+        }
+
+        private RibbonButton AddButton(RibbonGroup group, string name, string label, RibbonControlEventHandler click)
+        {
+            RibbonButton button = this.Factory.CreateRibbonButton();
+            button.Name = name;
+            button.Label = label;
+            button.Click += click;
+            group.Items.Add(button);
+            return button;
+        }
+
         /// Проверяем документ на соответствие структуре спецификации
         public static bool IsSpecificationStructure() 
         {
