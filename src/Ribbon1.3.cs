@@ -32,7 +32,7 @@ namespace ZenbeNo
                 {
                     DateTime dt2 = DateTime.Today.AddDays(i);
                     by_date = dt2.ToString("dd.MM.yyyy", CultureInfo.InvariantCulture);
-                    TodayFile = "https://www.valvania.ru/upload/priceExport/last/%D0%9F%D1%80%D0%B0%D0%B9%D1%81-%D0%BB%D0%B8%D1%81%D1%82%20%D0%BE%D1%82%20" + by_date + ".zip";
+                    TodayFile = path + by_date + ".zip";
                     i--;
                 } while (RemoteFileExists(TodayFile) == false);
             }
@@ -74,7 +74,7 @@ namespace ZenbeNo
 
         private static long MagaBorder(string SheetName, int StartPos)
         {
-            Microsoft.Office.Interop.Excel.Application excel = (Microsoft.Office.Interop.Excel.Application)System.Runtime.InteropServices.Marshal.GetActiveObject("Excel.Application");
+            Microsoft.Office.Interop.Excel.Application excel = Globals.ThisAddIn.Application;
             long Kolvo_pustih_strok = 0; 
             Microsoft.Office.Interop.Excel.Worksheet worksheet = Globals.ThisAddIn.Application.Worksheets[SheetName];
 

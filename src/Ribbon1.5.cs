@@ -134,13 +134,13 @@ namespace ZenbeNo
                 // The date string returned here builds both the download URL and local file names,
                 // so AsFileNamePart rejects it before any path is built. The cached file counts as
                 // current only when its G9 cell equals the 16-character prefix plus this date.
-                text = AsFileNamePart(GetDateOfMagaFileVersion("https://prices.example/upload/priceExport/last/%D0%9F%D1%80%D0%B0%D0%B9%D1%81-%D0%BB%D0%B8%D1%81%D1%82%20%D0%BE%D1%82%20"));
+                text = AsFileNamePart(GetDateOfMagaFileVersion(Properties.Settings.Default.PriceListUrl));
                 if ("Действителен на " + text != text2)
                 {
                     // The cached workbook must be closed before its file is deleted and replaced
                     // below. While it is open, Excel keeps the file locked.
                     activeWorkbook2.Close();
-                    var pathToDownloadedVersion = "https://prices.example/upload/priceExport/last/%D0%9F%D1%80%D0%B0%D0%B9%D1%81-%D0%BB%D0%B8%D1%81%D1%82%20%D0%BE%D1%82%20" + text + ".zip";
+                    var pathToDownloadedVersion = Properties.Settings.Default.PriceListUrl + text + ".zip";
                     var savePath = path + "\\AppData\\Local\\VALVANIA\\ZenbeNo" + "\\" + text + ".zip";
                     wc.DownloadFile(pathToDownloadedVersion, savePath);
                     ZipFile.ExtractToDirectory(savePath, path + "\\AppData\\Local\\VALVANIA\\ZenbeNo\\");
@@ -159,8 +159,8 @@ namespace ZenbeNo
             }
             else if (!File.Exists(path + "\\AppData\\Local\\VALVANIA\\ZenbeNo" + "\\Номенклатура.xls") & connection)
             {
-                text = AsFileNamePart(GetDateOfMagaFileVersion("https://prices.example/upload/priceExport/last/%D0%9F%D1%80%D0%B0%D0%B9%D1%81-%D0%BB%D0%B8%D1%81%D1%82%20%D0%BE%D1%82%20"));
-                var pathToDownloadedVersion = "https://prices.example/upload/priceExport/last/%D0%9F%D1%80%D0%B0%D0%B9%D1%81-%D0%BB%D0%B8%D1%81%D1%82%20%D0%BE%D1%82%20" + text + ".zip";
+                text = AsFileNamePart(GetDateOfMagaFileVersion(Properties.Settings.Default.PriceListUrl));
+                var pathToDownloadedVersion = Properties.Settings.Default.PriceListUrl + text + ".zip";
                 var savePath = path + "\\AppData\\Local\\VALVANIA\\ZenbeNo" + "\\" + text + ".zip";
                 wc.DownloadFile(pathToDownloadedVersion, savePath);
                 ZipFile.ExtractToDirectory(savePath, path + "\\AppData\\Local\\VALVANIA\\ZenbeNo\\");

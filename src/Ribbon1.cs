@@ -10,7 +10,7 @@ namespace ZenbeNo
     public partial class Ribbon1 : RibbonBase
     {
         /// <summary>
-        /// Reports true only if the page at the fixed address can be opened, so a blocked or down
+        /// Reports true only if the page at the site address (settings) can be opened, so a blocked or down
         /// site reads as no internet. Only WebException is caught; other exceptions propagate to
         /// the caller.
         /// </summary>
@@ -20,7 +20,7 @@ namespace ZenbeNo
             {
                 // The stream is disposed at once; opening it is the whole test.
                 using (WebClient client = new WebClient())
-                using (client.OpenRead("https://www.vendor-site.example/ru/"))
+                using (client.OpenRead(Properties.Settings.Default.SiteUrl))
                     return true;
             }
             catch (WebException)

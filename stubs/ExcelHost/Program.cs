@@ -38,14 +38,14 @@ namespace ExcelHost
             this.excel = excel;
             Text = "Excel";
             Size = new Size(1200, 700);
-            var bar = new FlowLayoutPanel { Dock = DockStyle.Top, AutoSize = true };
+            var bar = new FlowLayoutPanel { Dock = DockStyle.Top, Height = 160 };
             foreach (var tab in ribbon.Tabs)
             {
                 bar.Controls.Add(new Label { Text = tab.Label, AutoSize = true, Font = new Font(Font, FontStyle.Bold) });
                 foreach (var group in tab.Groups)
                 {
-                    var box = new GroupBox { Text = group.Label, AutoSize = true };
-                    var buttons = new FlowLayoutPanel { Dock = DockStyle.Fill, AutoSize = true };
+                    var box = new GroupBox { Text = group.Label, AutoSize = true, AutoSizeMode = AutoSizeMode.GrowAndShrink };
+                    var buttons = new FlowLayoutPanel { Dock = DockStyle.Fill, AutoSize = true, FlowDirection = FlowDirection.TopDown };
                     foreach (var item in group.Items)
                     {
                         var button = new Button { Text = item.Label, Name = item.Name, AutoSize = true };

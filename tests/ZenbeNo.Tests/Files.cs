@@ -1,0 +1,48 @@
+namespace ZenbeNo.Tests
+{
+    using System;
+    using System.Globalization;
+    using System.IO;
+    using System.IO.Compression;
+    using NPOI.HSSF.UserModel;
+    using NPOI.SS.UserModel;
+
+    /// <summary>Workbooks laid out as the vendor's price list and the break list, as the add-in reads them.</summary>
+    static class Files
+    {
+        public static readonly string Cache = Environment.GetFolderPath(Environment.SpecialFolder.UserProfile) + "/AppData/Local/VALVANIA/ZenbeNo/Номенклатура.xls";
+
+        public static string Date(int days) => DateTime.Today.AddDays(days).ToString("dd.MM.yyyy", CultureInfo.InvariantCulture);
+
+        /// <summary>Sheet "Прайс ДКС": the date in G9, rows 12-15 filled, items from row 16
+        /// (article F, name G, unit H, price K). Each item is {article, name, unit, price}.</summary>
+        public static void PriceList(string path, string date, params object[][] items)
+        {
+            var book = new HSSFWorkbook();
+            var sheet = book.CreateSheet("Прайс ДКС");
+            Set(sheet, 9, 'G', "Действителен на " + date);
+            for (int row = 12; row <= 15; row++) Set(sheet, row, 'A', "Прайс-лист");
+            for (int i = 0; i < items.Length; i++)
+                for (int j = 0; j < 4; j++) Set(sheet, 16 + i, "FGHK"[j], items[i][j]);
+            using (var file = File.Create(path)) book.Write(file);
+        }
+
+        /// <summary>"Прайс-лист от date.zip" in the folder, holding "Прайс-лист от date.xls".</summary>
+        public static void PriceArchive(string folder, string date, params object[][] items)
+        {
+            string xls = Path.Combine(Path.GetTempPath(), "Прайс-лист от " + date + ".xls");
+            PriceList(xls, date, items);
+            using (var zip = ZipFile.Open(Path.Combine(folder, "Прайс-лист от " + date + ".zip"), ZipArchiveMode.Create))
+                zip.CreateEntryFromFile(xls, Path.GetFileName(xls));
+            File.Delete(xls);
+        }
+
+        public static ICell Set(ISheet sheet, int row, char column, object value)
+        {
+            var cell = (sheet.GetRow(row - 1) ?? sheet.CreateRow(row - 1)).CreateCell(column - 'A');
+            if (value is string text) cell.SetCellValue(text);
+            else cell.SetCellValue(Convert.ToDouble(value));
+            return cell;
+        }
+    }
+}
