@@ -44,21 +44,20 @@ namespace ZenbeNo
 					}
 					else if (Border(xlFileSheet.Name, 3) != 5 && xlFileSheet.get_Range("C" + Border(xlFileSheet.Name, 3)).Interior.Color == 12566463 && xlFileSheet.get_Range("C" + (Border(xlFileSheet.Name, 3) - 2)).Interior.Color != 682978)
 					{ 
-						// Whatever the answer, this branch turns screen updating on and returns,
-						// so nothing is written here.
 						if (MessageBox.Show("Заголовок продукта будет вставлен вместо заголовка пустой конфигурации. Вы хотите продолжить?",
 						"Подтвердите действие", MessageBoxButtons.YesNo) == DialogResult.Yes)
 						{ Num_line = Border(xlFileSheet.Name, 3); }
-						Globals.ThisAddIn.Application.ScreenUpdating = true; return;
+						else
+						{ Globals.ThisAddIn.Application.ScreenUpdating = true; return; }
 					}
 					else if  (Border(xlFileSheet.Name, 3) != 5 && xlFileSheet.get_Range("C" + Border(xlFileSheet.Name, 3)).Interior.Color == 12566463 && xlFileSheet.get_Range("C" + (Border(xlFileSheet.Name, 3) - 2)).Interior.Color == 682978)
 						{ 
-						// Here the header is looked for two rows above the border row; this branch
-						// also returns before writing.
+						// Here the header is looked for two rows above the border row.
 						if (MessageBox.Show("Заголовок продукта уже существует, текущее действие внесет в него изменения. Вы хотите продолжить?",
 						"Подтвердите действие", MessageBoxButtons.YesNo) == DialogResult.Yes)
 						{ Num_line = Border(xlFileSheet.Name, 3)-2; }
-						Globals.ThisAddIn.Application.ScreenUpdating = true; return;
+						else
+						{ Globals.ThisAddIn.Application.ScreenUpdating = true; return; }
 					}
 					else
 					{ Num_line = Border(xlFileSheet.Name, 3)+2; }

@@ -1,6 +1,8 @@
 namespace ZenbeNo.Tests
 {
+    using System;
     using System.Collections.Generic;
+    using System.IO;
     using System.Linq;
     using System.Reflection;
     using System.Windows.Forms;
@@ -8,8 +10,8 @@ namespace ZenbeNo.Tests
     using Excel = Microsoft.Office.Interop.Excel;
 
     /// <summary>The add-in loaded as the host loads it, and a user who clicks its buttons and
-    /// answers its dialogs.</summary>
-    public class Addin
+    /// answers its dialogs. A price list the user had cached is put back on Dispose.</summary>
+    public class Addin : IDisposable
     {
         public readonly Excel.Application Excel = new Excel.Application();
         public readonly Ribbon1 Ribbon;
@@ -20,10 +22,26 @@ namespace ZenbeNo.Tests
 
         public Addin()
         {
+            if (File.Exists(Files.Cache)) File.Move(Files.Cache, Files.Cache + ".bak");
             Excel.Workbooks.Add();
             new ThisAddIn(new Microsoft.Office.Tools.Excel.ApplicationFactory(), Excel);
             Ribbon = new Ribbon1();
             Ribbon.RaiseLoad();
+        }
+
+        public void Dispose()
+        {
+            File.Delete(Files.Cache);
+            if (File.Exists(Files.Cache + ".bak")) File.Move(Files.Cache + ".bak", Files.Cache);
+        }
+
+        /// <summary>A typical specification made offline from a cached price list of the items.</summary>
+        public Excel.Worksheet Specification(params object[][] items)
+        {
+            Files.PriceList(Files.Cache, Files.Date(0), items);
+            Click("BtnBuildSpeka");
+            Messages.Clear();
+            return Sheet("Спецификация");
         }
 
         public Excel.Worksheet Sheet(string name) => Excel.ActiveWorkbook.Worksheets[name];

@@ -7,12 +7,10 @@ namespace ZenbeNo.Tests
     using Xunit;
     using Excel = Microsoft.Office.Interop.Excel;
 
-    /// <summary>"Создать спецификацию" against the price-server stand-in on port 18765. A price list
-    /// the user had cached is put back afterwards.</summary>
+    /// <summary>"Создать спецификацию" against the price-server stand-in on port 18765.</summary>
     public class BuildTests : IDisposable
     {
-        static readonly object[] Valve = { "VV-100", "Кран шаровой DN15", "шт", 100.0 };
-        static readonly object[] Pipe = { "TR-20", "Труба 20 мм", "м", 12.5 };
+        static readonly object[] Valve = Files.Valve, Pipe = Files.Pipe;
         readonly string folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString())).FullName;
         readonly Addin addin = new Addin();
         HttpListener server;
@@ -21,14 +19,12 @@ namespace ZenbeNo.Tests
         {
             Properties.Settings.Default["SiteUrl"] = "http://127.0.0.1:18765/ru/";
             Properties.Settings.Default["PriceListUrl"] = "http://127.0.0.1:18765/upload/priceExport/last/%D0%9F%D1%80%D0%B0%D0%B9%D1%81-%D0%BB%D0%B8%D1%81%D1%82%20%D0%BE%D1%82%20";
-            if (File.Exists(Files.Cache)) File.Move(Files.Cache, Files.Cache + ".bak");
         }
 
         public void Dispose()
         {
             server?.Close();
-            File.Delete(Files.Cache);
-            if (File.Exists(Files.Cache + ".bak")) File.Move(Files.Cache + ".bak", Files.Cache);
+            addin.Dispose();
             Directory.Delete(folder, true);
         }
 

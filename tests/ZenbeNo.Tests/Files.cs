@@ -10,6 +10,8 @@ namespace ZenbeNo.Tests
     /// <summary>Workbooks laid out as the vendor's price list and the break list, as the add-in reads them.</summary>
     static class Files
     {
+        public static readonly object[] Valve = { "VV-100", "Кран шаровой DN15", "шт", 100.0 };
+        public static readonly object[] Pipe = { "TR-20", "Труба 20 мм", "м", 12.5 };
         public static readonly string Cache = Environment.GetFolderPath(Environment.SpecialFolder.UserProfile) + "/AppData/Local/VALVANIA/ZenbeNo/Номенклатура.xls";
 
         public static string Date(int days) => DateTime.Today.AddDays(days).ToString("dd.MM.yyyy", CultureInfo.InvariantCulture);
