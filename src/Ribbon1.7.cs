@@ -75,8 +75,8 @@ namespace ZenbeNo
                 // workbook is active when the button is pressed.
                 Microsoft.Office.Interop.Excel.Worksheet Sheet1 = Globals.ThisAddIn.Application.Worksheets[1];
                 Microsoft.Office.Interop.Excel.Worksheet Sheet2 = Globals.ThisAddIn.Application.Worksheets[2];
-                Microsoft.Office.Interop.Excel.Worksheet Sheet3 = Globals.ThisAddIn.Application.Worksheets[3];
-                Microsoft.Office.Interop.Excel.Worksheet Sheet4 = Globals.ThisAddIn.Application.Worksheets[4];
+                // The hidden price sheet VALVANIA.
+                Microsoft.Office.Interop.Excel.Worksheet Sheet4 = Globals.ThisAddIn.Application.Worksheets[2];
                 System.Windows.Forms.OpenFileDialog fileDialog = new System.Windows.Forms.OpenFileDialog();
                 fileDialog.InitialDirectory = "C:\\Users\\" + System.Environment.UserName + "\\Downloads";
                 if (fileDialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)

@@ -113,7 +113,7 @@ namespace ZenbeNo
                             if (worksheet.Range["D" + j.ToString()].Value == null)
                             {
                                 ZenbeNo_SystemMessage NoWay2 = new ZenbeNo_SystemMessage("Не указано общее количество продуктов в строке " + j.ToString());
-                                worksheet.Range["F" + j.ToString()].Select();
+                                worksheet.Range["D" + j.ToString()].Select();
                                 Globals.ThisAddIn.Application.ScreenUpdating = true;
                                 return;
                             }

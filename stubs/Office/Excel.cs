@@ -174,7 +174,19 @@ namespace Microsoft.Office.Interop.Excel
         }
 
         public string Name { get; set; }
-        public XlSheetVisibility Visible { get; set; } = XlSheetVisibility.xlSheetVisible;
+        XlSheetVisibility visible = XlSheetVisibility.xlSheetVisible;
+
+        /// <summary>Hiding the active sheet activates the first visible one, as in Excel.</summary>
+        public XlSheetVisibility Visible
+        {
+            get => visible;
+            set
+            {
+                visible = value;
+                if (value != XlSheetVisibility.xlSheetVisible && Book.Active == this)
+                    Book.Active = Book.List.FirstOrDefault(s => s.visible == XlSheetVisibility.xlSheetVisible) ?? this;
+            }
+        }
         public Range Cells => new Range(this, new[] { 1, 1, MaxRow, MaxCol });
         public Range Range => Cells;
         public Range Rows => Cells;

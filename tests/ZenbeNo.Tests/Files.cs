@@ -6,6 +6,7 @@ namespace ZenbeNo.Tests
     using System.IO.Compression;
     using NPOI.HSSF.UserModel;
     using NPOI.SS.UserModel;
+    using NPOI.XSSF.UserModel;
 
     /// <summary>Workbooks laid out as the vendor's price list and the break list, as the add-in reads them.</summary>
     static class Files
@@ -37,6 +38,27 @@ namespace ZenbeNo.Tests
             using (var zip = ZipFile.Open(Path.Combine(folder, "Прайс-лист от " + date + ".zip"), ZipArchiveMode.Create))
                 zip.CreateEntryFromFile(xls, Path.GetFileName(xls));
             File.Delete(xls);
+        }
+
+        /// <summary>An .xlsx with the sheet "ControlBreakWB"; each row is {row, article (A), text (B),
+        /// count (C)} and, for a header, the fill of C.</summary>
+        public static void BreakList(string path, params object[][] rows)
+        {
+            var book = new XSSFWorkbook();
+            var sheet = book.CreateSheet("ControlBreakWB");
+            foreach (var row in rows)
+            {
+                if (row[1] != null) Set(sheet, (int)row[0], 'A', row[1]);
+                Set(sheet, (int)row[0], 'B', row[2]);
+                var count = Set(sheet, (int)row[0], 'C', row[3]);
+                if (row.Length < 5) continue;
+                var style = (XSSFCellStyle)book.CreateCellStyle();
+                int rgb = (int)row[4];
+                style.SetFillForegroundColor(new XSSFColor(new[] { (byte)rgb, (byte)(rgb >> 8), (byte)(rgb >> 16) }));
+                style.FillPattern = FillPattern.SolidForeground;
+                count.CellStyle = style;
+            }
+            using (var file = File.Create(path)) book.Write(file);
         }
 
         public static ICell Set(ISheet sheet, int row, char column, object value)
