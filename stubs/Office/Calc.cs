@@ -71,24 +71,18 @@ namespace Microsoft.Office.Interop.Excel
             pos++;
         }
 
-        object Sum()
-        {
-            var value = Product();
-            for (char op; (op = Peek()) == '+' || op == '-';)
-            {
-                pos++;
-                value = Arithmetic(value, Product(), op);
-            }
-            return value;
-        }
+        object Sum() => Chain(Product, '+', '-');
 
-        object Product()
+        object Product() => Chain(Unary, '*', '/');
+
+        /// <summary>Operands of one precedence level, computed left to right.</summary>
+        object Chain(Func<object> operand, char op1, char op2)
         {
-            var value = Unary();
-            for (char op; (op = Peek()) == '*' || op == '/';)
+            var value = operand();
+            for (char op; (op = Peek()) == op1 || op == op2;)
             {
                 pos++;
-                value = Arithmetic(value, Unary(), op);
+                value = Arithmetic(value, operand(), op);
             }
             return value;
         }

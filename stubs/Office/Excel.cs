@@ -62,8 +62,6 @@ namespace Microsoft.Office.Interop.Excel
         readonly Application app;
         internal Workbooks(Application app) { this.app = app; }
 
-        public int Count => app.Books.Count;
-
         public Workbook Add(object Template = null)
         {
             var book = new Workbook(app, "Книга" + ++app.Created);
@@ -202,7 +200,6 @@ namespace Microsoft.Office.Interop.Excel
         }
 
         public void Protect(params object[] args) { }
-        public void Unprotect(params object[] args) { }
 
         /// <summary>The cell's value, a formula computed; errors stay Calc.Error objects.</summary>
         internal object Get(int row, int col)

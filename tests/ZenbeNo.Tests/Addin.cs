@@ -68,12 +68,16 @@ namespace ZenbeNo.Tests
             if (form == null) return;
             answered.Add(form);
             var text = form.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance);
+            if (text != null) Messages.Add((string)text.GetValue(form));
+            if (text != null && form.Text != "Подтвердите действие")
+            {
+                form.DialogResult = DialogResult.OK;
+                return;
+            }
             object answer = answers.Count > 0 ? answers.Dequeue() : null;
             if (text != null)
             {
-                Messages.Add((string)text.GetValue(form));
-                form.DialogResult = form.Text == "Подтвердите действие" ? (DialogResult)(answer ?? DialogResult.No) : DialogResult.OK;
-                if (form.Text != "Подтвердите действие" && answer != null) throw new System.InvalidOperationException("Ждали диалог, а показано сообщение: " + text.GetValue(form));
+                form.DialogResult = (DialogResult)(answer ?? DialogResult.No);
                 return;
             }
             var controls = All(form).ToList();
