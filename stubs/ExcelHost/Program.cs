@@ -70,8 +70,8 @@ namespace ExcelHost
             };
             grid.CellFormatting += (s, e) =>
             {
-                if (sheet.Data.TryGetValue((e.RowIndex + 1, e.ColumnIndex + 1), out var cell) && cell.Color != null)
-                    e.CellStyle.BackColor = ColorTranslator.FromOle((int)cell.Color.Value);
+                if (sheet.Find(e.RowIndex + 1, e.ColumnIndex + 1)?.Color is double color)
+                    e.CellStyle.BackColor = ColorTranslator.FromOle((int)color);
             };
             grid.CurrentCellChanged += (s, e) =>
             {

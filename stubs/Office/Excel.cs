@@ -204,10 +204,12 @@ namespace Microsoft.Office.Interop.Excel
         /// <summary>The cell's value, a formula computed; errors stay Calc.Error objects.</summary>
         internal object Get(int row, int col)
         {
-            if (!Data.TryGetValue((row, col), out var cell)) return null;
-            if (cell.Formula == null) return cell.Value;
+            var cell = Find(row, col);
+            if (cell?.Formula == null) return cell?.Value;
             return Calc.Evaluate(this, row, col, cell.Formula) ?? 0.0;
         }
+
+        internal Cell Find(int row, int col) => Data.TryGetValue((row, col), out var cell) ? cell : null;
 
         internal Cell At(int row, int col)
         {
@@ -252,7 +254,7 @@ namespace Microsoft.Office.Interop.Excel
         /// <summary>16777215 (white) where the cell has no fill.</summary>
         public dynamic Color
         {
-            get => range.Sheet.Data.TryGetValue((range.Row, range.Column), out var cell) && cell.Color != null ? cell.Color.Value : 16777215.0;
+            get => range.Sheet.Find(range.Row, range.Column)?.Color ?? 16777215.0;
             set { foreach (Range one in range) one.Sheet.At(one.Row, one.Column).Color = Convert.ToDouble(value); }
         }
 
@@ -323,7 +325,11 @@ namespace Microsoft.Office.Interop.Excel
 
         public object FormulaR1C1
         {
-            get => Sheet.Data.TryGetValue((Row, Column), out var cell) ? cell.Formula ?? cell.Value : null;
+            get
+            {
+                var cell = Sheet.Find(Row, Column);
+                return cell?.Formula ?? cell?.Value;
+            }
             set { foreach (Range one in this) { var cell = one.Sheet.At(one.Row, one.Column); cell.Formula = (string)value; cell.Value = null; } }
         }
 
@@ -361,7 +367,7 @@ namespace Microsoft.Office.Interop.Excel
             foreach (var (row, col, value) in values)
             {
                 var cell = Sheet.At(row, col);
-                cell.Value = value is Calc.Error ? Calc.Show(value) : value;
+                cell.Value = Calc.Show(value);
                 cell.Formula = null;
             }
             return null;
@@ -375,7 +381,7 @@ namespace Microsoft.Office.Interop.Excel
             foreach (Range one in Destination)
             {
                 int row = A[0] + ((one.Row - A[0]) % height + height) % height, col = A[1] + ((one.Column - A[1]) % width + width) % width;
-                copies.Add((one.Row, one.Column, Sheet.Data.TryGetValue((row, col), out var cell) ? cell.Clone() : null));
+                copies.Add((one.Row, one.Column, Sheet.Find(row, col)?.Clone()));
             }
             foreach (var (row, col, cell) in copies) Sheet.Put(row, col, cell);
             return true;
@@ -419,7 +425,7 @@ namespace Microsoft.Office.Interop.Excel
             int[] a = range.Areas[0];
             int key = SortFields.Keys[0].Column;
             var rows = Enumerable.Range(a[0], a[2] - a[0] + 1)
-                .Select(row => (Key: sheet.Get(row, key), Cells: Enumerable.Range(a[1], a[3] - a[1] + 1).Select(col => (col, sheet.Data.TryGetValue((row, col), out var cell) ? cell : null)).ToList()))
+                .Select(row => (Key: sheet.Get(row, key), Cells: Enumerable.Range(a[1], a[3] - a[1] + 1).Select(col => (col, sheet.Find(row, col))).ToList()))
                 .OrderBy(r => r.Key == null ? 2 : r.Key is string ? 1 : 0)
                 .ThenBy(r => r.Key as double?)
                 .ThenBy(r => r.Key as string, StringComparer.CurrentCultureIgnoreCase)
