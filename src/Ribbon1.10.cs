@@ -63,9 +63,10 @@ namespace ZenbeNo
                             }
                             sheet_mark.Activate();
                             // Row 8 serves as the formula template, so rows 8..lastRow exist
-                            // before values are pasted in. If lastRow is 8 or less, the fill
-                            // target does not reach past the source row.
-                            sheet_mark.Range["A8", "F8"].AutoFill(sheet_mark.Range["A8", "F" + lastRow], Microsoft.Office.Interop.Excel.XlAutoFillType.xlFillCopy); // копируем формулы в строках
+                            // before values are pasted in. If lastRow is 8 or less, rows 7 and 8
+                            // already hold the formulas and the fill is skipped.
+                            if (lastRow > 8)
+                                sheet_mark.Range["A8", "F8"].AutoFill(sheet_mark.Range["A8", "F" + lastRow], Microsoft.Office.Interop.Excel.XlAutoFillType.xlFillCopy); // копируем формулы в строках
                             // The copies go sheet by sheet, each source activated before copying
                             // and each target activated before a values-only paste, so formats and
                             // formulas in the specification are kept.

@@ -133,7 +133,9 @@ namespace ZenbeNo
                     // Each number is the one above plus 1. It is filled down as a formula, so the
                     // numbering stays in order after the sort, which only touches B:E.
                     ws.Range["A6"].FormulaR1C1 = "=R[-1]C + 1";
-                    ws.Range["A6"].AutoFill(ws.Range["A6", "A" + (СписокАртикулов.Count + 4).ToString()], Microsoft.Office.Interop.Excel.XlAutoFillType.xlFillCopy);
+                    // With two articles A6 is the last row, and a fill onto itself fails.
+                    if (СписокАртикулов.Count > 2)
+                        ws.Range["A6"].AutoFill(ws.Range["A6", "A" + (СписокАртикулов.Count + 4).ToString()], Microsoft.Office.Interop.Excel.XlAutoFillType.xlFillCopy);
                 }
 
                 // The lookup is written once in row 5 in relative R1C1 form, so that AutoFill

@@ -60,8 +60,10 @@ namespace ZenbeNo
                         // A:C, so the third column of that block is returned.
                         worksheet.Range["E" + start_row.ToString(), Type.Missing].FormulaR1C1 = "=IFERROR(VLOOKUP(RC[-3],'VALVANIA'!C[-4]:C[-2],3,FALSE), \"\")";
                         // Copies the C and E formulas, and whatever sits in D and F of the start
-                        // row, down the inserted block; the relative references shift per row.
-                        worksheet.Range["C" + start_row.ToString(), "F" + start_row.ToString()].AutoFill(worksheet.Range["C" + start_row.ToString(), "F" + (start_row+amoun-1).ToString()], Microsoft.Office.Interop.Excel.XlAutoFillType.xlFillCopy);
+                        // row, down the inserted block; the relative references shift per row. A
+                        // single inserted row already holds them, and a fill onto itself fails.
+                        if (amoun > 1)
+                            worksheet.Range["C" + start_row.ToString(), "F" + start_row.ToString()].AutoFill(worksheet.Range["C" + start_row.ToString(), "F" + (start_row+amoun-1).ToString()], Microsoft.Office.Interop.Excel.XlAutoFillType.xlFillCopy);
                     }
 
                 }

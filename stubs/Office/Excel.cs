@@ -7,6 +7,7 @@ namespace Microsoft.Office.Interop.Excel
     using System.Collections.Generic;
     using System.IO;
     using System.Linq;
+    using System.Runtime.InteropServices;
     using System.Text.RegularExpressions;
     using NPOI.SS.UserModel;
 
@@ -373,9 +374,11 @@ namespace Microsoft.Office.Interop.Excel
             return null;
         }
 
-        /// <summary>Repeats this range's cells (values, formulas, fill) over the destination.</summary>
+        /// <summary>Repeats this range's cells (values, formulas, fill) over the destination, which
+        /// must be larger than this range, as in Excel.</summary>
         public object AutoFill(Range Destination, XlAutoFillType Type = XlAutoFillType.xlFillDefault)
         {
+            if (Destination.A.SequenceEqual(A)) throw new COMException("Ошибка метода AutoFill класса Range");
             int height = A[2] - A[0] + 1, width = A[3] - A[1] + 1;
             var copies = new List<(int, int, Cell)>();
             foreach (Range one in Destination)

@@ -94,6 +94,10 @@ namespace ZenbeNo.Tests
             Assert.Equal("VV-100", spec.Range["B11"].Value);
             spec.Range["B10"].Value = "TR-20";
             Assert.Equal(new object[] { "Труба 20 мм", "м" }, new object[] { spec.Range["C10"].Value, spec.Range["E10"].Value });
+
+            addin.Click("AddRows", "1");
+            Assert.Empty(addin.Messages);
+            Assert.Equal(new object[] { "VV-100", 103.0 }, new object[] { spec.Range["B12"].Value, spec.Range["A109"].Value });
         }
 
         [Fact]

@@ -115,6 +115,21 @@ namespace ZenbeNo.Tests
         }
 
         [Fact]
+        public void ABreakListEndingAtRow8IsLoaded()
+        {
+            Files.BreakList(file,
+                new object[] { 3, null, "Изделие 1", 2, Product },
+                new object[] { 5, null, "Конфигурация 1", 3, Configuration },
+                new object[] { 7, "VV-100", "Кран", 1 },
+                new object[] { 8, "TR-20", "Труба", 2 });
+            var spec = addin.Specification(Files.Valve, Files.Pipe);
+            addin.Click("btnLoadSpec", file);
+            Assert.Equal(new object[] { 6.0, 12.0 }, Totals(spec, 7, 8));
+            Assert.Equal(2, addin.Excel.Workbooks.Count());
+            Assert.True(addin.Excel.ScreenUpdating);
+        }
+
+        [Fact]
         public void AnImportedPriceListReplacesTheOldOne()
         {
             var spec = addin.Specification(Files.Valve, Files.Pipe);
