@@ -101,6 +101,7 @@ namespace ZenbeNo
                 // AddPicture needs a file path, so the embedded logo is first written under the
                 // user's AppData folder. That folder has to exist.
                 image.Save(Path.Combine(path, @"AppData\Local\VALVANIA\ZenbeNo\LogoVALVANIA.png"), System.Drawing.Imaging.ImageFormat.Png);
+                image.Dispose();
 
                 ws.Shapes.AddPicture(Path.Combine(path, @"AppData\Local\VALVANIA\ZenbeNo\LogoVALVANIA.png"), Microsoft.Office.Core.MsoTriState.msoFalse, Microsoft.Office.Core.MsoTriState.msoTrue, 0, 0, 1012, 65);
 

@@ -45,7 +45,7 @@ namespace ZenbeNo
             string pathUser = Environment.GetFolderPath(Environment.SpecialFolder.UserProfile);
 
             // Calculation stays manual while tens of thousands of formula cells are filled. It is
-            // set back to automatic on both exits.
+            // set back to automatic on every exit.
             excelApp.Calculation = Microsoft.Office.Interop.Excel.XlCalculation.xlCalculationManual;
 
             VALVANIASpecification.Activate();
@@ -65,6 +65,7 @@ namespace ZenbeNo
                 // The resource is written to disk because AddPicture takes a file path. A failure
                 // is only shown, and the build continues without the logo.
                 image.Save(pathUser + @"\AppData\Local\VALVANIA\ZenbeNo\LogoVALVANIA.png", System.Drawing.Imaging.ImageFormat.Png);
+                image.Dispose();
 
                 VALVANIASpecification.Shapes.AddPicture(pathUser + @"\AppData\Local\VALVANIA\ZenbeNo\LogoVALVANIA.png", Microsoft.Office.Core.MsoTriState.msoFalse, Microsoft.Office.Core.MsoTriState.msoTrue, 0, 0, 1147, 72);
             }
@@ -154,28 +155,58 @@ namespace ZenbeNo
             // the final else and aborts like a missing file.
             bool? internetAvailable = IsInternetAvailable();
 
-            if ((System.IO.File.Exists(pathUser + @"\AppData\Local\VALVANIA\ZenbeNo\Номенклатура.xls")) && internetAvailable == true)
+            try
             {
-                excelApp.Workbooks.Open(pathUser + @"\AppData\Local\VALVANIA\ZenbeNo\Номенклатура.xls");
-
-                Microsoft.Office.Interop.Excel.Workbook workbook1 = excelApp.ActiveWorkbook;
-
-                // excelApp.Worksheets resolves against the active workbook. After Open that is the
-                // price list, not the new specification workbook.
-                Microsoft.Office.Interop.Excel.Worksheet priceSheet = excelApp.Worksheets["Прайс VELVELIO"];
-
-                string actualPricelistDate = priceSheet.Range["G9"].Value;
-
-                dateString = GetDateOfMagaFileVersion("https://www.pricelist.example/upload/priceExport/last/%D0%9F%D1%80%D0%B0%D0%B9%D1%81-%D0%BB%D0%B8%D1%81%D1%82%20%D0%BE%D1%82%20");
-
-                // A download happens only when G9 of the cached file no longer reads "Действителен
-                // на " plus the latest server date. An equal text keeps the cached file open for
-                // copying.
-                if ($"Действителен на {dateString}" != actualPricelistDate)
+                if ((System.IO.File.Exists(pathUser + @"\AppData\Local\VALVANIA\ZenbeNo\Номенклатура.xls")) && internetAvailable == true)
                 {
-                    // The cached file must be closed before it is deleted and replaced on disk
-                    // below.
-                    workbook1.Close();
+                    excelApp.Workbooks.Open(pathUser + @"\AppData\Local\VALVANIA\ZenbeNo\Номенклатура.xls");
+
+                    Microsoft.Office.Interop.Excel.Workbook workbook1 = excelApp.ActiveWorkbook;
+
+                    // excelApp.Worksheets resolves against the active workbook. After Open that is the
+                    // price list, not the new specification workbook.
+                    Microsoft.Office.Interop.Excel.Worksheet priceSheet = excelApp.Worksheets["Прайс VELVELIO"];
+
+                    string actualPricelistDate = priceSheet.Range["G9"].Value;
+
+                    dateString = GetDateOfMagaFileVersion("https://www.pricelist.example/upload/priceExport/last/%D0%9F%D1%80%D0%B0%D0%B9%D1%81-%D0%BB%D0%B8%D1%81%D1%82%20%D0%BE%D1%82%20");
+
+                    // A download happens only when G9 of the cached file no longer reads "Действителен
+                    // на " plus the latest server date. An equal text keeps the cached file open for
+                    // copying.
+                    if ($"Действителен на {dateString}" != actualPricelistDate)
+                    {
+                        // The cached file must be closed before it is deleted and replaced on disk
+                        // below.
+                        workbook1.Close();
+
+                        string downloadpath = @"https://www.pricelist.example/upload/priceExport/last/%D0%9F%D1%80%D0%B0%D0%B9%D1%81-%D0%BB%D0%B8%D1%81%D1%82%20%D0%BE%D1%82%20" + dateString + ".zip";
+
+                        string pathZip = pathUser + @"\AppData\Local\VALVANIA\ZenbeNo\" + dateString + ".zip";
+
+                        webClient.DownloadFile(downloadpath, pathZip);
+
+                        System.IO.Compression.ZipFile.ExtractToDirectory(pathZip, pathUser + @"\AppData\Local\VALVANIA\ZenbeNo\");
+
+                        System.Threading.Thread.Sleep(2000);
+
+                        // The old file is removed first because the rename below targets the same name
+                        // and needs that name free.
+                        System.IO.File.Delete(pathUser + @"\AppData\Local\VALVANIA\ZenbeNo\Номенклатура.xls");
+
+                        System.IO.File.Delete(pathUser + @"\AppData\Local\VALVANIA\ZenbeNo\" + dateString + ".zip");
+
+                        // The archive is expected to contain "Прайс-лист от {date}.xls". It is renamed
+                        // to the fixed cache name so later runs find it.
+                        Microsoft.VisualBasic.FileSystem.Rename(pathUser + $@"\AppData\Local\VALVANIA\ZenbeNo\Прайс-лист от {dateString}.xls", pathUser + @"\AppData\Local\VALVANIA\ZenbeNo\Номенклатура.xls");
+
+                        excelApp.Workbooks.Open(pathUser + @"\AppData\Local\VALVANIA\ZenbeNo\Номенклатура.xls");
+                    }
+                }
+                else if ((!System.IO.File.Exists(pathUser + @"\AppData\Local\VALVANIA\ZenbeNo\Номенклатура.xls")) && internetAvailable == true)
+                {
+
+                    dateString = GetDateOfMagaFileVersion("https://www.pricelist.example/upload/priceExport/last/%D0%9F%D1%80%D0%B0%D0%B9%D1%81-%D0%BB%D0%B8%D1%81%D1%82%20%D0%BE%D1%82%20");
 
                     string downloadpath = @"https://www.pricelist.example/upload/priceExport/last/%D0%9F%D1%80%D0%B0%D0%B9%D1%81-%D0%BB%D0%B8%D1%81%D1%82%20%D0%BE%D1%82%20" + dateString + ".zip";
 
@@ -187,63 +218,43 @@ namespace ZenbeNo
 
                     System.Threading.Thread.Sleep(2000);
 
-                    // The old file is removed first because the rename below targets the same name
-                    // and needs that name free.
-                    System.IO.File.Delete(pathUser + @"\AppData\Local\VALVANIA\ZenbeNo\Номенклатура.xls");
-
                     System.IO.File.Delete(pathUser + @"\AppData\Local\VALVANIA\ZenbeNo\" + dateString + ".zip");
 
-                    // The archive is expected to contain "Прайс-лист от {date}.xls". It is renamed
-                    // to the fixed cache name so later runs find it.
                     Microsoft.VisualBasic.FileSystem.Rename(pathUser + $@"\AppData\Local\VALVANIA\ZenbeNo\Прайс-лист от {dateString}.xls", pathUser + @"\AppData\Local\VALVANIA\ZenbeNo\Номенклатура.xls");
 
                     excelApp.Workbooks.Open(pathUser + @"\AppData\Local\VALVANIA\ZenbeNo\Номенклатура.xls");
                 }
+                else if ((System.IO.File.Exists(pathUser + @"\AppData\Local\VALVANIA\ZenbeNo\Номенклатура.xls")) && internetAvailable == false)
+                {
+                    excelApp.Workbooks.Open(pathUser + @"\AppData\Local\VALVANIA\ZenbeNo\Номенклатура.xls");
+
+                    // Offline, dateString takes the whole G9 text, prefix included, unlike the online
+                    // branches where it holds the bare date.
+                    dateString = excelApp.ActiveWorkbook.Sheets["Прайс VELVELIO"].Range["G9"].Value;
+                }
+                else
+                {
+                    // Reached when there is no cached file and no confirmed connection. Only the new
+                    // workbook is active here, so that is what gets closed, without a save prompt
+                    // because alerts are off.
+                    ZenbeNo_SystemMessage newErrCreateSpecification = new ZenbeNo_SystemMessage("Для работы с типовой сецификацией требуется загрузка файла номенклатуры. " +
+                        "Проверьте интернет соединение и повторно воспользуйтесь функцией \"создать сспецификацию\".");
+                    VALVANIASpecification.Activate();
+                    excelApp.DisplayAlerts = false;
+                    excelApp.ActiveWorkbook.Close();
+                    excelApp.DisplayAlerts = true;
+                    // This early exit must restore automatic calculation, since it was switched to
+                    // manual above and the end of the method is never reached.
+                    excelApp.Calculation = Microsoft.Office.Interop.Excel.XlCalculation.xlCalculationAutomatic;
+                    excelApp.ScreenUpdating = true;
+                    return;
+                }
             }
-            else if ((!System.IO.File.Exists(pathUser + @"\AppData\Local\VALVANIA\ZenbeNo\Номенклатура.xls")) && internetAvailable == true)
+            catch (Exception e)
             {
-
-                dateString = GetDateOfMagaFileVersion("https://www.pricelist.example/upload/priceExport/last/%D0%9F%D1%80%D0%B0%D0%B9%D1%81-%D0%BB%D0%B8%D1%81%D1%82%20%D0%BE%D1%82%20");
-
-                string downloadpath = @"https://www.pricelist.example/upload/priceExport/last/%D0%9F%D1%80%D0%B0%D0%B9%D1%81-%D0%BB%D0%B8%D1%81%D1%82%20%D0%BE%D1%82%20" + dateString + ".zip";
-
-                string pathZip = pathUser + @"\AppData\Local\VALVANIA\ZenbeNo\" + dateString + ".zip";
-
-                webClient.DownloadFile(downloadpath, pathZip);
-
-                System.IO.Compression.ZipFile.ExtractToDirectory(pathZip, pathUser + @"\AppData\Local\VALVANIA\ZenbeNo\");
-
-                System.Threading.Thread.Sleep(2000);
-
-                System.IO.File.Delete(pathUser + @"\AppData\Local\VALVANIA\ZenbeNo\" + dateString + ".zip");
-
-                Microsoft.VisualBasic.FileSystem.Rename(pathUser + $@"\AppData\Local\VALVANIA\ZenbeNo\Прайс-лист от {dateString}.xls", pathUser + @"\AppData\Local\VALVANIA\ZenbeNo\Номенклатура.xls");
-
-                excelApp.Workbooks.Open(pathUser + @"\AppData\Local\VALVANIA\ZenbeNo\Номенклатура.xls");
-            }
-            else if ((System.IO.File.Exists(pathUser + @"\AppData\Local\VALVANIA\ZenbeNo\Номенклатура.xls")) && internetAvailable == false)
-            {
-                excelApp.Workbooks.Open(pathUser + @"\AppData\Local\VALVANIA\ZenbeNo\Номенклатура.xls");
-
-                // Offline, dateString takes the whole G9 text, prefix included, unlike the online
-                // branches where it holds the bare date.
-                dateString = excelApp.ActiveWorkbook.Sheets["Прайс VELVELIO"].Range["G9"].Value;
-            }
-            else
-            {
-                // Reached when there is no cached file and no confirmed connection. Only the new
-                // workbook is active here, so that is what gets closed, without a save prompt
-                // because alerts are off.
-                ZenbeNo_SystemMessage newErrCreateSpecification = new ZenbeNo_SystemMessage("Для работы с типовой сецификацией требуется загрузка файла номенклатуры. " +
-                    "Проверьте интернет соединение и повторно воспользуйтесь функцией \"создать сспецификацию\".");
-                VALVANIASpecification.Activate();
-                excelApp.DisplayAlerts = false;
-                excelApp.ActiveWorkbook.Close();
-                excelApp.DisplayAlerts = true;
-                // This early exit must restore automatic calculation, since it was switched to
-                // manual above and the end of the method is never reached.
+                // A failed download, extraction or rename ends here, with calculation restored.
                 excelApp.Calculation = Microsoft.Office.Interop.Excel.XlCalculation.xlCalculationAutomatic;
-                excelApp.ScreenUpdating = true;
+                System.Windows.Forms.MessageBox.Show(Convert.ToString(e));
                 return;
             }
 

@@ -17,7 +17,8 @@ namespace ZenbeNo
         public static string GetDateOfMagaFileVersion(string path)
         {
             // Returns the date of today's archive when it exists, otherwise the date of the newest
-            // earlier day found.
+            // earlier day found within a year; when none is found it returns the date a year back,
+            // whose download then fails.
             DateTime dt = DateTime.Today;
             // The invariant culture keeps the dots as separators whatever the user's regional
             // settings are.
@@ -27,14 +28,14 @@ namespace ZenbeNo
             {
                 int i = -1;
                 // Steps back one day per pass, starting from yesterday, and stops at the first
-                // date whose archive exists.
+                // date whose archive exists or after 365 days.
                 do
                 {
                     DateTime dt2 = DateTime.Today.AddDays(i);
                     by_date = dt2.ToString("dd.MM.yyyy", CultureInfo.InvariantCulture);
                     TodayFile = path + by_date + ".zip";
                     i--;
-                } while (RemoteFileExists(TodayFile) == false);
+                } while (RemoteFileExists(TodayFile) == false && i >= -365);
             }
             return by_date;
 

@@ -53,6 +53,7 @@ namespace ZenbeNo
                 // Saving the logo needs the local folder to exist already. Any failure is shown to
                 // the user, and the build then continues without the logo.
                 image.Save(path + "\\AppData\\Local\\VALVANIA\\ZenbeNo" + "\\LogoVALVANIA.png", ImageFormat.Png);
+                image.Dispose();
                 worksheet.Shapes.AddPicture(path + "\\AppData\\Local\\VALVANIA\\ZenbeNo" + "\\LogoVALVANIA.png", MsoTriState.msoFalse, MsoTriState.msoTrue, 0.0f, 0.0f, 1147.0f, 72.0f);
             }
             catch(System.Exception theException)
@@ -123,66 +124,78 @@ namespace ZenbeNo
             var now = DateTime.Today;
             var text = now.ToString("dd.MM.yyyy", CultureInfo.InvariantCulture);
             var connection = IsInternetAvailable();
-            // The non-short-circuit & evaluates both operands. This is harmless because both are
-            // plain booleans.
-            if (File.Exists(path + "\\AppData\\Local\\VALVANIA\\ZenbeNo" + "\\Номенклатура.xls") & connection)
+            try
             {
-                application.Workbooks.Open(path + "\\AppData\\Local\\VALVANIA\\ZenbeNo" + "\\Номенклатура.xls");
-                var activeWorkbook2 = Globals.ThisAddIn.Application.ActiveWorkbook;
-                Worksheet worksheet3 = Globals.ThisAddIn.Application.Worksheets["Прайс ДКС"];
-                string text2 = worksheet3.Range["G9", Type.Missing].Value;
-                // The date string returned here builds both the download URL and local file names,
-                // so AsFileNamePart rejects it before any path is built. The cached file counts as
-                // current only when its G9 cell equals the 16-character prefix plus this date.
-                text = AsFileNamePart(GetDateOfMagaFileVersion(Properties.Settings.Default.PriceListUrl));
-                if ("Действителен на " + text != text2)
+                // The non-short-circuit & evaluates both operands. This is harmless because both are
+                // plain booleans.
+                if (File.Exists(path + "\\AppData\\Local\\VALVANIA\\ZenbeNo" + "\\Номенклатура.xls") & connection)
                 {
-                    // The cached workbook must be closed before its file is deleted and replaced
-                    // below. While it is open, Excel keeps the file locked.
-                    activeWorkbook2.Close();
+                    application.Workbooks.Open(path + "\\AppData\\Local\\VALVANIA\\ZenbeNo" + "\\Номенклатура.xls");
+                    var activeWorkbook2 = Globals.ThisAddIn.Application.ActiveWorkbook;
+                    Worksheet worksheet3 = Globals.ThisAddIn.Application.Worksheets["Прайс ДКС"];
+                    string text2 = worksheet3.Range["G9", Type.Missing].Value;
+                    // The date string returned here builds both the download URL and local file names,
+                    // so AsFileNamePart rejects it before any path is built. The cached file counts as
+                    // current only when its G9 cell equals the 16-character prefix plus this date.
+                    text = AsFileNamePart(GetDateOfMagaFileVersion(Properties.Settings.Default.PriceListUrl));
+                    if ("Действителен на " + text != text2)
+                    {
+                        // The cached workbook must be closed before its file is deleted and replaced
+                        // below. While it is open, Excel keeps the file locked.
+                        activeWorkbook2.Close();
+                        var pathToDownloadedVersion = Properties.Settings.Default.PriceListUrl + text + ".zip";
+                        var savePath = path + "\\AppData\\Local\\VALVANIA\\ZenbeNo" + "\\" + text + ".zip";
+                        wc.DownloadFile(pathToDownloadedVersion, savePath);
+                        ZipFile.ExtractToDirectory(savePath, path + "\\AppData\\Local\\VALVANIA\\ZenbeNo\\");
+                        // Gives the extracted file a moment to settle before the delete and rename
+                        // below.
+                        Thread.Sleep(2000);
+                        // The old file is deleted first because FileSystem.Rename fails when the
+                        // target name already exists.
+                        File.Delete(path + "\\AppData\\Local\\VALVANIA\\ZenbeNo" + "\\Номенклатура.xls");
+                        File.Delete(path + "\\AppData\\Local\\VALVANIA\\ZenbeNo" + "\\" + text + ".zip");
+                        // The archive is expected to hold "Прайс-лист от " plus the same date plus
+                        // ".xls". The rename throws if the extracted name differs.
+                        FileSystem.Rename(path + "\\AppData\\Local\\VALVANIA\\ZenbeNo" + "\\Прайс-лист от " + text + ".xls", path + "\\AppData\\Local\\VALVANIA\\ZenbeNo" + "\\Номенклатура.xls");
+                        application.Workbooks.Open(path + "\\AppData\\Local\\VALVANIA\\ZenbeNo" + "\\Номенклатура.xls");
+                    }
+                }
+                else if (!File.Exists(path + "\\AppData\\Local\\VALVANIA\\ZenbeNo" + "\\Номенклатура.xls") & connection)
+                {
+                    text = AsFileNamePart(GetDateOfMagaFileVersion(Properties.Settings.Default.PriceListUrl));
                     var pathToDownloadedVersion = Properties.Settings.Default.PriceListUrl + text + ".zip";
                     var savePath = path + "\\AppData\\Local\\VALVANIA\\ZenbeNo" + "\\" + text + ".zip";
                     wc.DownloadFile(pathToDownloadedVersion, savePath);
                     ZipFile.ExtractToDirectory(savePath, path + "\\AppData\\Local\\VALVANIA\\ZenbeNo\\");
-                    // Gives the extracted file a moment to settle before the delete and rename
-                    // below.
                     Thread.Sleep(2000);
-                    // The old file is deleted first because FileSystem.Rename fails when the
-                    // target name already exists.
-                    File.Delete(path + "\\AppData\\Local\\VALVANIA\\ZenbeNo" + "\\Номенклатура.xls");
                     File.Delete(path + "\\AppData\\Local\\VALVANIA\\ZenbeNo" + "\\" + text + ".zip");
-                    // The archive is expected to hold "Прайс-лист от " plus the same date plus
-                    // ".xls". The rename throws if the extracted name differs.
                     FileSystem.Rename(path + "\\AppData\\Local\\VALVANIA\\ZenbeNo" + "\\Прайс-лист от " + text + ".xls", path + "\\AppData\\Local\\VALVANIA\\ZenbeNo" + "\\Номенклатура.xls");
                     application.Workbooks.Open(path + "\\AppData\\Local\\VALVANIA\\ZenbeNo" + "\\Номенклатура.xls");
                 }
+                else if (File.Exists(path + "\\AppData\\Local\\VALVANIA\\ZenbeNo" + "\\Номенклатура.xls") && !connection)
+                {
+                    application.Workbooks.Open(path + "\\AppData\\Local\\VALVANIA\\ZenbeNo" + "\\Номенклатура.xls");
+                    text = Globals.ThisAddIn.Application.ActiveWorkbook.Sheets["Прайс ДКС"].Range["G9"].Value;
+                }
+                else
+                {
+                    new ZenbeNo_SystemMessage("Для работы с типовой сецификацией требуется загрузка файла номенклатуры. Проверьте интернет соединение и повторно воспользуйтесь функцией \"Cоздать спецификацию\".");
+                    worksheet.Activate();
+                    Globals.ThisAddIn.Application.DisplayAlerts = false;
+                    Globals.ThisAddIn.Application.ActiveWorkbook.Close();
+                    Globals.ThisAddIn.Application.DisplayAlerts = true;
+                    Globals.ThisAddIn.Application.Calculation = XlCalculation.xlCalculationAutomatic;
+                    Globals.ThisAddIn.Application.ScreenUpdating = true;
+                    return;
+                }
             }
-            else if (!File.Exists(path + "\\AppData\\Local\\VALVANIA\\ZenbeNo" + "\\Номенклатура.xls") & connection)
+            catch (System.Exception theException)
             {
-                text = AsFileNamePart(GetDateOfMagaFileVersion(Properties.Settings.Default.PriceListUrl));
-                var pathToDownloadedVersion = Properties.Settings.Default.PriceListUrl + text + ".zip";
-                var savePath = path + "\\AppData\\Local\\VALVANIA\\ZenbeNo" + "\\" + text + ".zip";
-                wc.DownloadFile(pathToDownloadedVersion, savePath);
-                ZipFile.ExtractToDirectory(savePath, path + "\\AppData\\Local\\VALVANIA\\ZenbeNo\\");
-                Thread.Sleep(2000);
-                File.Delete(path + "\\AppData\\Local\\VALVANIA\\ZenbeNo" + "\\" + text + ".zip");
-                FileSystem.Rename(path + "\\AppData\\Local\\VALVANIA\\ZenbeNo" + "\\Прайс-лист от " + text + ".xls", path + "\\AppData\\Local\\VALVANIA\\ZenbeNo" + "\\Номенклатура.xls");
-                application.Workbooks.Open(path + "\\AppData\\Local\\VALVANIA\\ZenbeNo" + "\\Номенклатура.xls");
-            }
-            else if (File.Exists(path + "\\AppData\\Local\\VALVANIA\\ZenbeNo" + "\\Номенклатура.xls") && !connection)
-            {
-                application.Workbooks.Open(path + "\\AppData\\Local\\VALVANIA\\ZenbeNo" + "\\Номенклатура.xls");
-                text = Globals.ThisAddIn.Application.ActiveWorkbook.Sheets["Прайс ДКС"].Range["G9"].Value;
-            }
-            else
-            {
-                new ZenbeNo_SystemMessage("Для работы с типовой сецификацией требуется загрузка файла номенклатуры. Проверьте интернет соединение и повторно воспользуйтесь функцией \"Cоздать спецификацию\".");
-                worksheet.Activate();
-                Globals.ThisAddIn.Application.DisplayAlerts = false;
-                Globals.ThisAddIn.Application.ActiveWorkbook.Close();
-                Globals.ThisAddIn.Application.DisplayAlerts = true;
+                // A failed download, extraction or rename ends the build with both settings
+                // restored.
                 Globals.ThisAddIn.Application.Calculation = XlCalculation.xlCalculationAutomatic;
                 Globals.ThisAddIn.Application.ScreenUpdating = true;
+                MessageBox.Show(Convert.ToString(theException));
                 return;
             }
             // This relies on the price workbook opened in one of the branches above being the

@@ -69,6 +69,16 @@ namespace ZenbeNo.Tests
         }
 
         [Fact]
+        public void WithNoArchiveOnTheServerTheFailedDownloadIsShownAndExcelRestored()
+        {
+            Online();
+            addin.Click("BtnBuildSpeka");
+            Assert.StartsWith("System.Net.WebException", Assert.Single(addin.Messages));
+            Assert.Equal(Excel.XlCalculation.xlCalculationAutomatic, addin.Excel.Calculation);
+            Assert.True(addin.Excel.ScreenUpdating);
+        }
+
+        [Fact]
         public void OfflineTheCacheIsUsed()
         {
             Files.PriceList(Files.Cache, Files.Date(-3), Pipe);
