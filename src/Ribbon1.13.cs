@@ -31,7 +31,7 @@ namespace ZenbeNo
                 Worksheet secondWorksheet = Globals.ThisAddIn.Application.Worksheets[2];
                 long limit = Border(firstWorksheet.Name, 7);
 
-                List<string> СписокАртикулов = new List<string>();
+                List<object> СписокАртикулов = new List<object>();
                 List<double> Список_Кол_во = new List<double>();
 
                 if (IsSpecificationStructure())
@@ -69,7 +69,7 @@ namespace ZenbeNo
                         else
                         {
                             // Only rows with a non-empty article code start a new entry.
-                            if (firstWorksheet.Range["B" + currentRow.ToString(), Type.Missing].Value != "" && (firstWorksheet.Range["B" + currentRow.ToString(), Type.Missing].Value != null))
+                            if ((firstWorksheet.Range["B" + currentRow.ToString(), Type.Missing].Value as string) != "" && (firstWorksheet.Range["B" + currentRow.ToString(), Type.Missing].Value != null))
                             {
                                 СписокАртикулов.Add(firstWorksheet.Range["B" + currentRow.ToString(), Type.Missing].Value);
 

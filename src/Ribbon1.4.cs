@@ -16,8 +16,8 @@ namespace ZenbeNo {
             while (CountEmptyRows < 2) {
                 // Columns 2 and 3 count as empty when null or an empty string; column 4 only when
                 // null.
-                if ((secondsheet.Cells[StartPos, 2].Value == null || secondsheet.Cells[StartPos, 2].Value == "")
-                    && (secondsheet.Cells[StartPos, 3].Value == null || secondsheet.Cells[StartPos, 3].Value == "")
+                if ((secondsheet.Cells[StartPos, 2].Value == null || (secondsheet.Cells[StartPos, 2].Value as string) == "")
+                    && (secondsheet.Cells[StartPos, 3].Value == null || (secondsheet.Cells[StartPos, 3].Value as string) == "")
                     && secondsheet.Cells[StartPos, 4].Value == null) {
                     CountEmptyRows += 1;
                 }

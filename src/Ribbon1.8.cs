@@ -39,7 +39,7 @@ namespace ZenbeNo
                 {
                     // Header rows are excluded because they have a description in C but no article
                     // in B.
-                    var checkEmptyArticle = (worksheet.Range["B" + i.ToString()].Value == "" || worksheet.Range["B" + i.ToString()].Value == null) && ((worksheet.Range["C" + i.ToString()].Value != "" && worksheet.Range["C" + i.ToString()].Value != null) || worksheet.Range["D" + i.ToString()].Value != null) && worksheet.Range["C" + i.ToString()].Interior.Color != 682978 && worksheet.Range["C" + i.ToString()].Interior.Color != 12566463;
+                    var checkEmptyArticle = ((worksheet.Range["B" + i.ToString()].Value as string) == "" || worksheet.Range["B" + i.ToString()].Value == null) && (((worksheet.Range["C" + i.ToString()].Value as string) != "" && worksheet.Range["C" + i.ToString()].Value != null) || worksheet.Range["D" + i.ToString()].Value != null) && worksheet.Range["C" + i.ToString()].Interior.Color != 682978 && worksheet.Range["C" + i.ToString()].Interior.Color != 12566463;
                     if (checkEmptyArticle)
                     {
                         ZenbeNo_SystemMessage NoWay2 = new ZenbeNo_SystemMessage("В строке " + i.ToString() + " не указан артикул");
@@ -47,14 +47,14 @@ namespace ZenbeNo
                         Globals.ThisAddIn.Application.ScreenUpdating = true;
                         return;
                     }
-                    if ((worksheet.Range["C" + i.ToString()].Value == "" || worksheet.Range["C" + i.ToString()].Value == null) && ((worksheet.Range["B" + i.ToString()].Value != "" && worksheet.Range["B" + i.ToString()].Value != null) || worksheet.Range["D" + i.ToString()].Value != null))
+                    if (((worksheet.Range["C" + i.ToString()].Value as string) == "" || worksheet.Range["C" + i.ToString()].Value == null) && (((worksheet.Range["B" + i.ToString()].Value as string) != "" && worksheet.Range["B" + i.ToString()].Value != null) || worksheet.Range["D" + i.ToString()].Value != null))
                     {
                         ZenbeNo_SystemMessage NoWay2 = new ZenbeNo_SystemMessage("В строке " + i.ToString() + " отсутствует описание. Проверьте указанный артикул.");
                         worksheet.Range["C" + i.ToString()].Select();
                         Globals.ThisAddIn.Application.ScreenUpdating = true;
                         return;
                     }
-                    if (worksheet.Range["D" + i.ToString()].Value == null && ((worksheet.Range["B" + i.ToString()].Value != "" && worksheet.Range["B" + i.ToString()].Value != null) || (worksheet.Range["C" + i.ToString()].Value != "" && worksheet.Range["C" + i.ToString()].Value != null)))
+                    if (worksheet.Range["D" + i.ToString()].Value == null && (((worksheet.Range["B" + i.ToString()].Value as string) != "" && worksheet.Range["B" + i.ToString()].Value != null) || ((worksheet.Range["C" + i.ToString()].Value as string) != "" && worksheet.Range["C" + i.ToString()].Value != null)))
                     {
                         ZenbeNo_SystemMessage NoWay2 = new ZenbeNo_SystemMessage("В строке " + i.ToString() + " не указано количество.");
                         worksheet.Range["D" + i.ToString()].Select();

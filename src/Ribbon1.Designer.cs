@@ -120,8 +120,8 @@ namespace ZenbeNo
             for (int i = 7; i <= ValvaniaLastRow; i++)
             {
                 // Если в столбце B не указан артикул, а строка заполнена и не является заголовком
-                if ((ValvaniaSheet.Range["B" + i].Value == "" || ValvaniaSheet.Range["B" + i].Value == null) &&
-                    ((ValvaniaSheet.Range["C" + i].Value != "" && ValvaniaSheet.Range["C" + i].Value != null) || ValvaniaSheet.Range["D" + i].Value != null) &&
+                if (((ValvaniaSheet.Range["B" + i].Value as string) == "" || ValvaniaSheet.Range["B" + i].Value == null) &&
+                    (((ValvaniaSheet.Range["C" + i].Value as string) != "" && ValvaniaSheet.Range["C" + i].Value != null) || ValvaniaSheet.Range["D" + i].Value != null) &&
                     ValvaniaSheet.Range["C" + i].Interior.Color != 682978 &&
                     ValvaniaSheet.Range["C" + i].Interior.Color != 12566463)
                 {
@@ -130,8 +130,8 @@ namespace ZenbeNo
                     return false;
                 }
                 // Если в столбце C отсутствует описание
-                if ((ValvaniaSheet.Range["C" + i].Value == "" || ValvaniaSheet.Range["C" + i].Value == null) && // Проверяем, что в ячейке ничего не записано и
-                    ((ValvaniaSheet.Range["B" + i].Value != "" && ValvaniaSheet.Range["B" + i].Value != null) || ValvaniaSheet.Range["D" + i].Value != null)) // строка заполнена
+                if (((ValvaniaSheet.Range["C" + i].Value as string) == "" || ValvaniaSheet.Range["C" + i].Value == null) && // Проверяем, что в ячейке ничего не записано и
+                    (((ValvaniaSheet.Range["B" + i].Value as string) != "" && ValvaniaSheet.Range["B" + i].Value != null) || ValvaniaSheet.Range["D" + i].Value != null)) // строка заполнена
                 {
                     ZenbeNo_SystemMessage ValvaniaError = new ZenbeNo_SystemMessage("В строке " + i + " отсутствует описание. Проверьте указанный артикул.");
                     ValvaniaSheet.Range["C" + i].Select();
@@ -139,7 +139,7 @@ namespace ZenbeNo
                 }
                 // Если в столбце D не указано количество
                 if (ValvaniaSheet.Range["D" + i].Value == null && // Проверяем, что в ячейке ничего не записано и
-                    ((ValvaniaSheet.Range["B" + i].Value != "" && ValvaniaSheet.Range["B" + i].Value != null) || ValvaniaSheet.Range["C" + i].Value != "")) // строка заполнена
+                    (((ValvaniaSheet.Range["B" + i].Value as string) != "" && ValvaniaSheet.Range["B" + i].Value != null) || ((ValvaniaSheet.Range["C" + i].Value as string) != "" && ValvaniaSheet.Range["C" + i].Value != null))) // строка заполнена
                 {
                     ZenbeNo_SystemMessage ValvaniaError = new ZenbeNo_SystemMessage("В строке " + i + " не указано количество.");
                     ValvaniaSheet.Range["D" + i].Select();

@@ -20,7 +20,7 @@ namespace ZenbeNo.Tests
             File.Delete(file);
         }
 
-        static void Row(Excel.Worksheet spec, int row, string article, object count, int fill = 0, string text = null)
+        static void Row(Excel.Worksheet spec, int row, object article, object count, int fill = 0, string text = null)
         {
             spec.Range["B" + row].Value = article;
             spec.Range["D" + row].Value = count;
@@ -81,6 +81,24 @@ namespace ZenbeNo.Tests
             var summary = addin.Sheet("Сводная спецификация");
             Assert.Equal(new object[] { 1.0, "TR-20", "Труба 20 мм", 52.0, "м", 2.0, "VV-100", "Кран шаровой DN15", 19.0, "шт", null, null },
                 new[] { "A5", "B5", "C5", "D5", "E5", "A6", "B6", "C6", "D6", "E6", "B7", "D7" }.Select(a => (object)summary.Range[a].Value));
+        }
+
+        [Fact]
+        public void NumericArticlesAndABlankRowAreCountedAndSummarized()
+        {
+            var spec = addin.Specification(Files.Valve, new object[] { 4711.0, "Муфта 20 мм", "шт", 3.0 });
+            Row(spec, 7, "VV-100", 1);
+            Row(spec, 8, 4711.0, 2);
+            Row(spec, 9, 999.0, 1);
+            Row(spec, 10, "VV-100", 3);
+            addin.Click("button8");
+            Assert.Equal(new[] { "В строке 9 отсутствует описание. Проверьте указанный артикул." }, addin.Messages);
+
+            spec.Range["B9", "F9"].ClearContents();
+            addin.Click("Svodnaya");
+            var summary = addin.Sheet("Сводная спецификация");
+            Assert.Equal(new object[] { 4711.0, "Муфта 20 мм", 2.0, "VV-100", 4.0 },
+                new[] { "B5", "C5", "D5", "B6", "D6" }.Select(a => (object)summary.Range[a].Value));
         }
 
         [Fact]
