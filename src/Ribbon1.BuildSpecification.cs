@@ -70,11 +70,11 @@ namespace ZenbeNo
             worksheet.Range["A:F", Type.Missing].Font.Size = 11;
             worksheet.Range["A1", "F1"].Font.Bold = true;
             worksheet.Range["A1", "F1"].WrapText = true;
-            worksheet.Range["A1", "F1"].HorizontalAlignment = -4108;
+            worksheet.Range["A1", "F1"].HorizontalAlignment = XlHAlign.xlHAlignCenter;
             worksheet.Range["B1", Type.Missing].Value = "Артикул";
             worksheet.Range["C1", Type.Missing].Value = "Наименование";
             worksheet.Range["D1", Type.Missing].Value = "Кол-во";
-            worksheet.Range["D:D", Type.Missing].HorizontalAlignment = -4108;
+            worksheet.Range["D:D", Type.Missing].HorizontalAlignment = XlHAlign.xlHAlignCenter;
             worksheet.Range["E1", Type.Missing].Value = "Ед. изм.";
             worksheet.Range["F1", Type.Missing].Value = "Кол-во с учетом однотипных конфигураций и продуктов";
             worksheet.Range["A1", "F106"].Cells.Borders.LineStyle = XlLineStyle.xlContinuous;
@@ -84,18 +84,18 @@ namespace ZenbeNo
             worksheet.Range["C3", Type.Missing].RowHeight = 18.5;
             worksheet.Range["C3", "D3"].Font.Size = 14;
             worksheet.Range["C3", "D3"].Font.Bold = true;
-            worksheet.Range["C3", "D3"].HorizontalAlignment = -4108;
+            worksheet.Range["C3", "D3"].HorizontalAlignment = XlHAlign.xlHAlignCenter;
             worksheet.Range["C3", Type.Missing].Value = "Наименование продукта";
             worksheet.Range["D3", Type.Missing].Value = "1";
             worksheet.Range["C5", "D5"].Interior.Color = 12566463;
             worksheet.Range["C5", Type.Missing].RowHeight = 18.5;
             worksheet.Range["C5", "D5"].Font.Size = 14;
             worksheet.Range["C5", "D5"].Font.Bold = true;
-            worksheet.Range["C5", "D5"].HorizontalAlignment = -4108;
+            worksheet.Range["C5", "D5"].HorizontalAlignment = XlHAlign.xlHAlignCenter;
             worksheet.Range["C5", Type.Missing].Value = "Конфигурация № (спецификация на одну конфигурацию)";
             worksheet.Range["D5", Type.Missing].Value = "1";
             worksheet.Range["A7", Type.Missing].Value = 1;
-            worksheet.Range["A:A", Type.Missing].HorizontalAlignment = -4108;
+            worksheet.Range["A:A", Type.Missing].HorizontalAlignment = XlHAlign.xlHAlignCenter;
             // Numbers the rows relative to the row above. With A7 = 1, autofill down to A106 gives
             // 1 to 100.
             worksheet.Range["A8", Type.Missing].FormulaR1C1 = "=R[-1]C + 1";
@@ -111,7 +111,7 @@ namespace ZenbeNo
             worksheet2.Cells.Font.Size = 11;
             worksheet2.Range["A2", "E45000"].Cells.Borders.LineStyle = XlLineStyle.xlContinuous;
             worksheet2.Range["A2", "E2"].Font.Bold = true;
-            worksheet2.Range["A2", "E2"].HorizontalAlignment = -4108;
+            worksheet2.Range["A2", "E2"].HorizontalAlignment = XlHAlign.xlHAlignCenter;
             worksheet2.Range["A2", Type.Missing].Value = "Артикул";
             worksheet2.Range["B2", Type.Missing].Value = "Наименование продукции";
             worksheet2.Range["C2", Type.Missing].Value = "Единица измерения";
@@ -131,18 +131,18 @@ namespace ZenbeNo
                 if (File.Exists(path + "\\AppData\\Local\\VALVANIA\\ZenbeNo" + "\\Номенклатура.xls") & connection)
                 {
                     application.Workbooks.Open(path + "\\AppData\\Local\\VALVANIA\\ZenbeNo" + "\\Номенклатура.xls");
-                    var activeWorkbook2 = Globals.ThisAddIn.Application.ActiveWorkbook;
-                    Worksheet worksheet3 = Globals.ThisAddIn.Application.Worksheets["Прайс ДКС"];
-                    string text2 = worksheet3.Range["G9", Type.Missing].Value;
+                    var cachedWorkbook = Globals.ThisAddIn.Application.ActiveWorkbook;
+                    Worksheet cachedPriceSheet = Globals.ThisAddIn.Application.Worksheets["Прайс ДКС"];
+                    string cachedValidity = cachedPriceSheet.Range["G9", Type.Missing].Value;
                     // The date string returned here builds both the download URL and local file names,
                     // so AsFileNamePart rejects it before any path is built. The cached file counts as
                     // current only when its G9 cell equals the 16-character prefix plus this date.
                     text = AsFileNamePart(GetDateOfMagaFileVersion(Properties.Settings.Default.PriceListUrl));
-                    if ("Действителен на " + text != text2)
+                    if ("Действителен на " + text != cachedValidity)
                     {
                         // The cached workbook must be closed before its file is deleted and replaced
                         // below. While it is open, Excel keeps the file locked.
-                        activeWorkbook2.Close();
+                        cachedWorkbook.Close();
                         var pathToDownloadedVersion = Properties.Settings.Default.PriceListUrl + text + ".zip";
                         var savePath = path + "\\AppData\\Local\\VALVANIA\\ZenbeNo" + "\\" + text + ".zip";
                         wc.DownloadFile(pathToDownloadedVersion, savePath);
@@ -200,25 +200,24 @@ namespace ZenbeNo
             }
             // This relies on the price workbook opened in one of the branches above being the
             // active workbook.
-            var activeWorkbook3 = Globals.ThisAddIn.Application.ActiveWorkbook;
-            Worksheet worksheet4 = Globals.ThisAddIn.Application.Worksheets["Прайс ДКС"];
-            // num is the last row of the copied ranges. The data starts at row 16 of the price
-            // sheet.
-            var num = MagaBorder(worksheet4.Name, 12);
+            Worksheet priceSheet = Globals.ThisAddIn.Application.Worksheets["Прайс ДКС"];
+            // lastPriceRow is the last row of the copied ranges. The data starts at row 16 of the
+            // price sheet.
+            var lastPriceRow = MagaBorder(priceSheet.Name, 12);
             // Columns F:H land in A:C of the hidden sheet (article, name, unit). The header row 2
             // and blank row 3 stay above them.
-            worksheet4.Range["F16", "H" + num].Copy();
+            priceSheet.Range["F16", "H" + lastPriceRow].Copy();
             worksheet2.Activate();
             // Pasting values only keeps the hidden sheet free of links to the price workbook,
             // which is closed right after.
             worksheet2.Range["A4", Type.Missing].PasteSpecial(XlPasteType.xlPasteValues, XlPasteSpecialOperation.xlPasteSpecialOperationNone, Type.Missing, Type.Missing);
-            worksheet4.Activate();
-            worksheet4.Range["K16", "K" + num].Copy();
+            priceSheet.Activate();
+            priceSheet.Range["K16", "K" + lastPriceRow].Copy();
             worksheet2.Activate();
             // Column K becomes the price without VAT in D. E then derives the price with VAT from
             // it.
             worksheet2.Range["D4", Type.Missing].PasteSpecial(XlPasteType.xlPasteValues, XlPasteSpecialOperation.xlPasteSpecialOperationNone, Type.Missing, Type.Missing);
-            worksheet4.Activate();
+            priceSheet.Activate();
             // Alerts are suppressed so closing the price workbook raises no save or clipboard
             // prompt.
             Globals.ThisAddIn.Application.DisplayAlerts = false;

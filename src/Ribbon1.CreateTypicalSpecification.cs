@@ -151,9 +151,7 @@ namespace ZenbeNo
             System.DateTime dateTime = System.DateTime.Today;
             string dateString;
             dateString = dateTime.ToString(@"dd.MM.yyyy", System.Globalization.CultureInfo.InvariantCulture);
-            // A null result matches none of the "== true" or "== false" tests. It falls through to
-            // the final else and aborts like a missing file.
-            bool? internetAvailable = IsInternetAvailable();
+            bool internetAvailable = IsInternetAvailable();
 
             try
             {
@@ -257,8 +255,6 @@ namespace ZenbeNo
                 System.Windows.Forms.MessageBox.Show(Convert.ToString(e));
                 return;
             }
-
-            Microsoft.Office.Interop.Excel.Workbook workbook_2 = excelApp.ActiveWorkbook;
 
             Microsoft.Office.Interop.Excel.Worksheet priceSheet_1 = excelApp.Worksheets["Прайс VELVELIO"];
 

@@ -28,7 +28,6 @@ namespace ZenbeNo
             if (BookIsSigned() && activeSheet.Name == "Спецификация")
             {
                 Worksheet firstWorksheet = Globals.ThisAddIn.Application.Worksheets[1];
-                Worksheet secondWorksheet = Globals.ThisAddIn.Application.Worksheets[2];
                 long limit = Border(firstWorksheet.Name, 7);
 
                 List<object> СписокАртикулов = new List<object>();
@@ -89,7 +88,7 @@ namespace ZenbeNo
                 ws.Cells.Font.Size = 11;
 
                 ws.Range["A1", "E1"].Font.Bold = true;
-                ws.Range["A1", "E1"].HorizontalAlignment = -4108;
+                ws.Range["A1", "E1"].HorizontalAlignment = XlHAlign.xlHAlignCenter;
                 ws.Range["A1"].ColumnWidth = 10;
                 ws.Range["B1"].ColumnWidth = 20;
                 ws.Range["C1"].ColumnWidth = 130;
@@ -108,13 +107,13 @@ namespace ZenbeNo
                 ws.Range["B1"].Value = "Артикул";
                 ws.Range["C1"].Value = "Наименование";
                 ws.Range["D1"].Value = "Кол-во";
-                ws.Range["D:D"].HorizontalAlignment = -4108;
+                ws.Range["D:D"].HorizontalAlignment = XlHAlign.xlHAlignCenter;
                 ws.Range["E1"].Value = "Ед. изм.";
 
                 ws.Range["C3"].ColumnWidth = 130;
                 ws.Range["C3"].Font.Bold = true;
                 ws.Range["C3"].Interior.Color = ColorTranslator.ToOle(Color.FromArgb(191, 191, 191));
-                ws.Range["C3"].HorizontalAlignment = -4108;
+                ws.Range["C3"].HorizontalAlignment = XlHAlign.xlHAlignCenter;
                 ws.Range["C3"].Value = "Спецификация";
                 ws.Range["C3"].RowHeight = 18.5;
                 ws.Range["C3"].Font.Size = 14;
@@ -126,7 +125,7 @@ namespace ZenbeNo
                 ws.Range["B1"].Borders[XlBordersIndex.xlEdgeRight].LineStyle = XlLineStyle.xlLineStyleNone;
 
                 ws.Range["A5"].Value = 1;
-                ws.Range["A:A"].HorizontalAlignment = -4108;
+                ws.Range["A:A"].HorizontalAlignment = XlHAlign.xlHAlignCenter;
                 // With a single article only row 5 exists. A5 already holds 1 and the row-5
                 // formulas are enough, so AutoFill is skipped.
                 if (СписокАртикулов.Count > 1)
