@@ -27,11 +27,10 @@ namespace ZenbeNo
             if (BookIsSigned() && (Globals.ThisAddIn.Application.ActiveWorkbook.ActiveSheet.Name == "Спецификация"))
             {
                 Microsoft.Office.Interop.Excel.Worksheet worksheet = Globals.ThisAddIn.Application.Worksheets[1];
-                Microsoft.Office.Interop.Excel.Worksheet sheet_VALVANIA = Globals.ThisAddIn.Application.Worksheets[2];
                 try
                 {
                     //Укажите количество вставляемых строк
-                    int amoun = Convert.ToInt32(Interaction.InputBox("Укажите количество вставляемых строк",
+                    int amount = Convert.ToInt32(Interaction.InputBox("Укажите количество вставляемых строк",
                 "Вставка строк", "2", -1, -1));
                     int start_row = Globals.ThisAddIn.Application.ActiveCell.Row;
                     // Rows 1 to 7 are never split by the insert; the earliest start is row 8, so
@@ -39,7 +38,7 @@ namespace ZenbeNo
                     if (start_row <= 7) start_row = 8;
 
                     //Выбираем строки начиная с активной
-                    workbook.ActiveSheet.Rows[start_row.ToString() + ":" + (start_row + amoun-1).ToString()].Select();
+                    workbook.ActiveSheet.Rows[start_row.ToString() + ":" + (start_row + amount-1).ToString()].Select();
                     //Вставляем новые строки
                     Globals.ThisAddIn.Application.Selection.Insert(Shift: Microsoft.Office.Interop.Excel.XlDirection.xlDown);
 
@@ -47,7 +46,7 @@ namespace ZenbeNo
                     workbook.ActiveSheet.Range["A" + start_row.ToString()].FormulaR1C1 = "=R[-1]C + 1";
                     // The fill range runs one row past the inserted block, so the first old row
                     // below it is also renumbered as previous plus one.
-                    workbook.ActiveSheet.Range["A" + start_row.ToString()].AutoFill(workbook.ActiveSheet.Range["A" + start_row.ToString(), "A" + (start_row + amoun).ToString()], Microsoft.Office.Interop.Excel.XlAutoFillType.xlFillCopy);
+                    workbook.ActiveSheet.Range["A" + start_row.ToString()].AutoFill(workbook.ActiveSheet.Range["A" + start_row.ToString(), "A" + (start_row + amount).ToString()], Microsoft.Office.Interop.Excel.XlAutoFillType.xlFillCopy);
 
                     //Если работаем в книге с разметкой типовой спецификации заполняем формулы VPR
                     if (workbook.ActiveSheet.Name == "Спецификация")
@@ -62,8 +61,8 @@ namespace ZenbeNo
                         // Copies the C and E formulas, and whatever sits in D and F of the start
                         // row, down the inserted block; the relative references shift per row. A
                         // single inserted row already holds them, and a fill onto itself fails.
-                        if (amoun > 1)
-                            worksheet.Range["C" + start_row.ToString(), "F" + start_row.ToString()].AutoFill(worksheet.Range["C" + start_row.ToString(), "F" + (start_row+amoun-1).ToString()], Microsoft.Office.Interop.Excel.XlAutoFillType.xlFillCopy);
+                        if (amount > 1)
+                            worksheet.Range["C" + start_row.ToString(), "F" + start_row.ToString()].AutoFill(worksheet.Range["C" + start_row.ToString(), "F" + (start_row+amount-1).ToString()], Microsoft.Office.Interop.Excel.XlAutoFillType.xlFillCopy);
                     }
 
                 }

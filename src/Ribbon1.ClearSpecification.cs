@@ -19,9 +19,8 @@ namespace ZenbeNo
             // restored at the end on every path, including the rejection branch.
             Globals.ThisAddIn.Application.ScreenUpdating = false;
             Globals.ThisAddIn.Application.Calculation = Excel.XlCalculation.xlCalculationManual;
-            if (Convert.ToBoolean(BookIsSigned() == true && wb.ActiveSheet.Name == "Спецификация"))
+            if (BookIsSigned() == true && wb.ActiveSheet.Name == "Спецификация")
             {
-                Excel.Worksheet wsValvania = Globals.ThisAddIn.Application.Worksheets[2];
                 // Sheets are taken by position, so the formulas assume the catalogue sheet is
                 // named VALVANIA and the specification is the active first sheet.
                 Excel.Worksheet wsSpec = Globals.ThisAddIn.Application.Worksheets[1];
@@ -37,7 +36,7 @@ namespace ZenbeNo
                     wb.ActiveSheet.Range["A7:F50000"].Interior.Pattern = Excel.XlPattern.xlPatternNone;
                     wb.ActiveSheet.Range["A7:F50000"].RowHeight = 16.5;
                     wb.ActiveSheet.Range["A7"].Activate(); Globals.ThisAddIn.Application.ActiveWindow.ScrollRow = 1;
-                        if (Convert.ToBoolean(wb.ActiveSheet.Name == "Спецификация"))
+                        if (wb.ActiveSheet.Name == "Спецификация")
                         {
                             wsSpec.Range["A5:F106"].Borders.LineStyle = Excel.XlLineStyle.xlContinuous;
                             wsSpec.Range["C3:D3"].Interior.Color = 682978;

@@ -39,10 +39,9 @@ namespace ZenbeNo
                 if (SetName != "")
                 {
                     string SetCount = Microsoft.VisualBasic.Interaction.InputBox("Введите количество однотипных конфигураций", "Типовая спецификация, ввод данных");
-                    int Number;
                     // Cancelling the prompt returns an empty string, which is rejected here along
                     // with non-integers.
-                    if (SetCount == "" || !int.TryParse(SetCount, out Number))
+                    if (SetCount == "" || !int.TryParse(SetCount, out _))
                     {
                         ZenbeNo_SystemMessage Msg = new ZenbeNo_SystemMessage("Необходимо ввести целое число.");
                     }
@@ -73,10 +72,7 @@ namespace ZenbeNo
                 Microsoft.Office.Interop.Excel.Workbook Base_Workbook = Globals.ThisAddIn.Application.ActiveWorkbook;
                 // Sheets are fetched by position from the application, so they belong to whichever
                 // workbook is active when the button is pressed.
-                Microsoft.Office.Interop.Excel.Worksheet Sheet1 = Globals.ThisAddIn.Application.Worksheets[1];
-                Microsoft.Office.Interop.Excel.Worksheet Sheet2 = Globals.ThisAddIn.Application.Worksheets[2];
-                // The hidden price sheet VALVANIA.
-                Microsoft.Office.Interop.Excel.Worksheet Sheet4 = Globals.ThisAddIn.Application.Worksheets[2];
+                Microsoft.Office.Interop.Excel.Worksheet valvaniaSheet = Globals.ThisAddIn.Application.Worksheets[2];
                 System.Windows.Forms.OpenFileDialog fileDialog = new System.Windows.Forms.OpenFileDialog();
                 fileDialog.InitialDirectory = "C:\\Users\\" + System.Environment.UserName + "\\Downloads";
                 if (fileDialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
@@ -93,23 +89,23 @@ namespace ZenbeNo
                     string PriceDate = Microsoft.VisualBasic.Strings.Right(WSPrice.Range["G9"].Value.ToString(), 10);
                     Base_Workbook.Activate();
                     Base_Workbook.Unprotect("LockMyExcelProject");
-                    Sheet4.Visible = Microsoft.Office.Interop.Excel.XlSheetVisibility.xlSheetVisible;
+                    valvaniaSheet.Visible = Microsoft.Office.Interop.Excel.XlSheetVisibility.xlSheetVisible;
                     // Clears the previous import first so rows left over from a longer list do not
                     // survive under a shorter one.
-                    Sheet4.Range["A4", "D45000"].ClearContents();
+                    valvaniaSheet.Range["A4", "D45000"].ClearContents();
                     WSPrice.Activate();
                     long LastRowPrice = MagaBorder(WSPrice.Name, 12);
                     // Price data starts at row 16; the last row comes from column 12 (L), so the
-                    // F–H and K ranges end on the same row and stay aligned in Sheet4.
+                    // F–H and K ranges end on the same row and stay aligned in valvaniaSheet.
                     WSPrice.Range["F16", "H" + LastRowPrice].Copy();
-                    Sheet4.Activate();
+                    valvaniaSheet.Activate();
                     // Values only, so no formulas or links to the closed price file remain.
-                    Sheet4.Range["A4"].PasteSpecial(Microsoft.Office.Interop.Excel.XlPasteType.xlPasteValues);
+                    valvaniaSheet.Range["A4"].PasteSpecial(Microsoft.Office.Interop.Excel.XlPasteType.xlPasteValues);
                     WSPrice.Activate();
                     WSPrice.Range["K16", "K" + LastRowPrice].Copy();
-                    Sheet4.Activate();
-                    Sheet4.Range["D4"].PasteSpecial(Microsoft.Office.Interop.Excel.XlPasteType.xlPasteValues);
-                    Sheet4.Range["A1"].Value = "Загружен прайс-лист от " + PriceDate;
+                    valvaniaSheet.Activate();
+                    valvaniaSheet.Range["D4"].PasteSpecial(Microsoft.Office.Interop.Excel.XlPasteType.xlPasteValues);
+                    valvaniaSheet.Range["A1"].Value = "Загружен прайс-лист от " + PriceDate;
                     WSPrice.Activate();
                     // Alerts are turned off so closing the unsaved price workbook does not ask to
                     // save.
@@ -120,7 +116,7 @@ namespace ZenbeNo
                     Globals.ThisAddIn.Application.DisplayAlerts = true;
                     // Very hidden keeps the sheet out of the Unhide dialog; it is shown only while
                     // being written.
-                    Sheet4.Visible = Microsoft.Office.Interop.Excel.XlSheetVisibility.xlSheetVeryHidden;
+                    valvaniaSheet.Visible = Microsoft.Office.Interop.Excel.XlSheetVisibility.xlSheetVeryHidden;
                     Base_Workbook.Activate();
                     ZenbeNo_SystemMessage Msg = new ZenbeNo_SystemMessage("Прайс лист обновлен вручную. Используется прайс от " + PriceDate);
                     Base_Workbook.Protect("LockMyExcelProject");

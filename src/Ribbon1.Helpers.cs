@@ -75,7 +75,6 @@ namespace ZenbeNo
 
         private static long MagaBorder(string SheetName, int StartPos)
         {
-            Microsoft.Office.Interop.Excel.Application excel = Globals.ThisAddIn.Application;
             long Kolvo_pustih_strok = 0; 
             Microsoft.Office.Interop.Excel.Worksheet worksheet = Globals.ThisAddIn.Application.Worksheets[SheetName];
 

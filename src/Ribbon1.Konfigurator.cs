@@ -10,9 +10,7 @@ namespace ZenbeNo
         /// </summary>
         private void button5_Click(object sender, Microsoft.Office.Tools.Ribbon.RibbonControlEventArgs e)
         {
-            // Despite the name, this holds the user profile root; the AppData\Local part is
-            // appended when the path is built below.
-            string appDataPath = Environment.GetFolderPath(Environment.SpecialFolder.UserProfile);
+            string userProfilePath = Environment.GetFolderPath(Environment.SpecialFolder.UserProfile);
 
             try
             {
@@ -20,7 +18,7 @@ namespace ZenbeNo
 
                 excel.ActiveWorkbook.Activate();
 
-                if (!IsProcessOpen("Konfigurator_NVO_VALVANIA")) System.Diagnostics.Process.Start(appDataPath + $@"\AppData\Local\VALVANIA\ZenbeNo\Konfigurator_NVO_VALVANIA.exe");
+                if (!IsProcessOpen("Konfigurator_NVO_VALVANIA")) System.Diagnostics.Process.Start(userProfilePath + $@"\AppData\Local\VALVANIA\ZenbeNo\Konfigurator_NVO_VALVANIA.exe");
             }
             catch (Exception ex)
             {

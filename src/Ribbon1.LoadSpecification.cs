@@ -25,13 +25,12 @@ namespace ZenbeNo
             if (BookIsSigned() && Globals.ThisAddIn.Application.ActiveWorkbook.ActiveSheet.Name == "Спецификация")
             {
                 Excel.Worksheet sheet_mark = Globals.ThisAddIn.Application.Worksheets[1];
-                Excel.Worksheet sheet_data = Globals.ThisAddIn.Application.Worksheets[2];
                 // Border(name, 3) is used as the last filled row. At 7 or more the specification
                 // is treated as already filled and is cleared first, so the next check sees fewer
                 // than 7 rows and the load goes on.
-                if (Border((Convert.ToString(sheet_mark.Name)), 3) >= 7)
+                if (Border(sheet_mark.Name, 3) >= 7)
                     btnClearSpec_Click(button4, e);
-                if (Border((Convert.ToString(sheet_mark.Name)), 3) < 7)
+                if (Border(sheet_mark.Name, 3) < 7)
                 {
                     OpenFileDialog openFileDialog1 = new OpenFileDialog();
                     openFileDialog1.InitialDirectory = "C:\\Users\\" + Environment.UserName + "\\Downloads";
@@ -50,15 +49,15 @@ namespace ZenbeNo
                             List<long> increasedHeightRowsNumbers = new List<long>();
                             // lastRow comes from the break list, so the specification is sized to
                             // match the source rows.
-                            long lastRow = Border(Convert.ToString(sheet_breaks.Name), 3);
+                            long lastRow = Border(sheet_breaks.Name, 3);
                             for (long rowCount = 3; rowCount <= lastRow; rowCount++)
                             {
                                 // The break-line type is read only from the fill colour of column
                                 // C. Rows with any other colour stay out of both lists and get no
                                 // styling.
-                                if ((Convert.ToDouble((sheet_breaks.Range["C" + rowCount.ToString()]).Interior.Color) == 682978)) // нормальные линии разрыва
+                                if (sheet_breaks.Range["C" + rowCount.ToString()].Interior.Color == 682978) // нормальные линии разрыва
                                     normalHeightRowsNumbers.Add(rowCount);
-                                else if ((Convert.ToDouble((sheet_breaks.Range["C" + rowCount.ToString()]).Interior.Color) == 12566463)) // увеличенные в высоту линии разрыва
+                                else if (sheet_breaks.Range["C" + rowCount.ToString()].Interior.Color == 12566463) // увеличенные в высоту линии разрыва
                                     increasedHeightRowsNumbers.Add(rowCount);
                             }
                             sheet_mark.Activate();
@@ -116,7 +115,7 @@ namespace ZenbeNo
                         // workbook. Alerts are off so it closes without a save prompt.
                         sheet_breaks.Activate();
                         Globals.ThisAddIn.Application.DisplayAlerts = false;
-                        (Globals.ThisAddIn.Application.ActiveWorkbook).Close();
+                        Globals.ThisAddIn.Application.ActiveWorkbook.Close();
                         Globals.ThisAddIn.Application.DisplayAlerts = true;
                         // Prices are refreshed only after a break list was loaded and closed.
                         RefreshPrice_Click(null, null);

@@ -16,7 +16,7 @@ namespace ZenbeNo
             {
                 // Поиск последней строки таблицы
                 Excel.Worksheet worksheet = Globals.ThisAddIn.Application.ActiveWorkbook.ActiveSheet;
-                long lastRow = Border(Convert.ToString(worksheet.Name), 3);
+                long lastRow = Border(worksheet.Name, 3);
                 // A last row colored as a product header means the product has no items, and the
                 // formula ranges below would be wrong, so the run stops here.
                 if (worksheet.Range["C" + lastRow.ToString()].Interior.Color == 682978)
@@ -68,10 +68,7 @@ namespace ZenbeNo
                 var blancList = worksheet.Range["G3", "G" + lastRow.ToString()];
                 foreach (Excel.Range item in blancList)
                 {
-                    var checkGreen = item.Interior.Color == 255;
-                    var checkGreen2 = checkGreen || item.Interior.Color == 682978;
-                    var checkGreen3 = checkGreen2 || item.Interior.Color == 12566463;
-                    if (checkGreen3)
+                    if (item.Interior.Color == 255 || item.Interior.Color == 682978 || item.Interior.Color == 12566463)
                     {
                         item.ClearContents();
                     }
@@ -97,9 +94,9 @@ namespace ZenbeNo
                         }
                         i++;
                     }
-                    List<long> upDown = new List<long>();
+                    List<long> configurationRows = new List<long>();
                     List<long> down = new List<long>();
-                    int counterArtThree = 0;
+                    int productCount = 0;
                     int countIndexWritten = 0;
                     for (long j = 3; j <= lastRow; j++)
                     {
@@ -118,11 +115,11 @@ namespace ZenbeNo
                                 return;
                             }
                             if (worksheet.Range["C" + j.ToString()].Interior.Color == 682978)
-                                counterArtThree++;
+                                productCount++;
                             // The first product header only opens a product; blocks are written
                             // from the second header on, or at the last row once one header has
                             // been seen.
-                            if (counterArtThree > 1||(counterArtThree == 1 && j == lastRow))
+                            if (productCount > 1||(productCount == 1 && j == lastRow))
                             {
                                 // At the last row the block ends on that row itself; at a header
                                 // it ends two rows above it, skipping the blank row that precedes
@@ -134,31 +131,31 @@ namespace ZenbeNo
                                 // to the row stored in down, so a header is expected to have one
                                 // blank row after it. Example: header at 10 and next header at 20
                                 // give F12:F18.
-                                var upDollar = worksheet.Range["F" + (upDown[upDown.Count - 1] + 2).ToString(), "F" + down[down.Count - 1].ToString()];
+                                var upDollar = worksheet.Range["F" + (configurationRows[configurationRows.Count - 1] + 2).ToString(), "F" + down[down.Count - 1].ToString()];
                                 if(j == lastRow)
                                 foreach (Excel.Range item in upDollar)
                                 {
                                     // At the last row the block belongs to the product counted so
-                                    // far, so index counterArtThree - 1 picks the current product
+                                    // far, so index productCount - 1 picks the current product
                                     // header.
-                                    item.Formula = "=D" + item.Row.ToString() + "*$D$" + upDown[upDown.Count - 1].ToString() + "*$D$" + partRow[counterArtThree - 1].ToString();
+                                    item.Formula = "=D" + item.Row.ToString() + "*$D$" + configurationRows[configurationRows.Count - 1].ToString() + "*$D$" + partRow[productCount - 1].ToString();
 
                                 }
                                 else
                                 {
                                     foreach (Excel.Range item in upDollar)
                                     {
-                                        // Reached at a later product header: counterArtThree has
+                                        // Reached at a later product header: productCount has
                                         // already been incremented for the new header, so
-                                        // counterArtThree - 2 points back to the product that owns
+                                        // productCount - 2 points back to the product that owns
                                         // this block.
-                                        item.Formula = "=D" + item.Row.ToString() + "*$D$" + upDown[upDown.Count - 1].ToString() + "*$D$" + partRow[counterArtThree - 2].ToString();
+                                        item.Formula = "=D" + item.Row.ToString() + "*$D$" + configurationRows[configurationRows.Count - 1].ToString() + "*$D$" + partRow[productCount - 2].ToString();
                                     }
                                 }
                                                                 // Both lists are emptied after writing, so
-                                                                // upDown[upDown.Count - 1] always refers to the
+                                                                // configurationRows[configurationRows.Count - 1] always refers to the
                                                                 // configuration header opened after the last write.
-                                                                upDown.Clear();
+                                                                configurationRows.Clear();
                                 down.Clear();
                             }
                             // Reset so the first configuration under the next product does not
@@ -180,13 +177,13 @@ namespace ZenbeNo
                             if (countIndexWritten > 0)
                             {
                                 down.Add(j - 2);
-                                var upDollar = worksheet.Range["F" + (upDown[upDown.Count - 1] + 2).ToString(), "F" + down[down.Count - 1].ToString()];
+                                var upDollar = worksheet.Range["F" + (configurationRows[configurationRows.Count - 1] + 2).ToString(), "F" + down[down.Count - 1].ToString()];
                                 foreach (Excel.Range item in upDollar)
                                 {
-                                    item.Formula = "=D" + item.Row.ToString() + "*$D$" + upDown[upDown.Count - 1].ToString() + "*$D$" + partRow[counterArtThree - 1].ToString();
+                                    item.Formula = "=D" + item.Row.ToString() + "*$D$" + configurationRows[configurationRows.Count - 1].ToString() + "*$D$" + partRow[productCount - 1].ToString();
                                 }
                             }
-                            upDown.Add(j);
+                            configurationRows.Add(j);
                             countIndexWritten++;
                         }
 

@@ -12,13 +12,13 @@ namespace ZenbeNo {
         /// </summary>
         private static Int64 Border(string SheetName, int StartPos) {
             Int64 CountEmptyRows = 0;
-            Excel.Worksheet secondsheet = Globals.ThisAddIn.Application.Worksheets[SheetName];
+            Excel.Worksheet worksheet = Globals.ThisAddIn.Application.Worksheets[SheetName];
             while (CountEmptyRows < 2) {
                 // Columns 2 and 3 count as empty when null or an empty string; column 4 only when
                 // null.
-                if ((secondsheet.Cells[StartPos, 2].Value == null || (secondsheet.Cells[StartPos, 2].Value as string) == "")
-                    && (secondsheet.Cells[StartPos, 3].Value == null || (secondsheet.Cells[StartPos, 3].Value as string) == "")
-                    && secondsheet.Cells[StartPos, 4].Value == null) {
+                if ((worksheet.Cells[StartPos, 2].Value == null || (worksheet.Cells[StartPos, 2].Value as string) == "")
+                    && (worksheet.Cells[StartPos, 3].Value == null || (worksheet.Cells[StartPos, 3].Value as string) == "")
+                    && worksheet.Cells[StartPos, 4].Value == null) {
                     CountEmptyRows += 1;
                 }
                 else {
