@@ -18,14 +18,14 @@ namespace ZenbeNo
     {
         internal RibbonButton BtnBuildSpeka;
         internal RibbonButton btnLoadSpec;
-        internal RibbonButton button4;
+        internal RibbonButton btnClearSpec;
         internal RibbonButton Svodnaya;
         internal RibbonButton AssemblyName;
         internal RibbonButton PanelName;
         internal RibbonButton AddRows;
         internal RibbonButton ImportPrice;
-        internal RibbonButton button8;
-        internal RibbonButton button5;
+        internal RibbonButton RefreshPrice;
+        internal RibbonButton Konfigurator;
 
         public Ribbon1()
             : base(Globals.Factory.GetRibbonFactory())
@@ -41,7 +41,7 @@ namespace ZenbeNo
             this.group1 = AddGroup("group1", "Спецификация");
             this.BtnBuildSpeka = AddButton(this.group1, "BtnBuildSpeka", "Создать спецификацию", this.BtnBuildSpeka_Click);
             this.btnLoadSpec = AddButton(this.group1, "btnLoadSpec", "Загрузить спецификацию", this.btnLoadSpec_Click);
-            this.button4 = AddButton(this.group1, "button4", "Очистить спецификацию", this.btnClearSpec_Click);
+            this.btnClearSpec = AddButton(this.group1, "btnClearSpec", "Очистить спецификацию", this.btnClearSpec_Click);
             this.Svodnaya = AddButton(this.group1, "Svodnaya", "Сводная спецификация", this.Svodnaya_speka);
             this.group2 = AddGroup("group2", "Разметка");
             this.AssemblyName = AddButton(this.group2, "AssemblyName", "Заголовок продукта", this.AssemblyName_Click);
@@ -49,9 +49,9 @@ namespace ZenbeNo
             this.AddRows = AddButton(this.group2, "AddRows", "Вставить строки", this.AddRows_Click);
             this.group3 = AddGroup("group3", "Прайс и количество");
             this.ImportPrice = AddButton(this.group3, "ImportPrice", "Загрузить прайс", this.ImportPrice_Click);
-            this.button8 = AddButton(this.group3, "button8", "Обновить количество", this.RefreshPrice_Click);
+            this.RefreshPrice = AddButton(this.group3, "RefreshPrice", "Обновить количество", this.RefreshPrice_Click);
             this.group4 = AddGroup("group4", "Инструменты");
-            this.button5 = AddButton(this.group4, "button5", "Конфигуратор", this.button5_Click);
+            this.Konfigurator = AddButton(this.group4, "Konfigurator", "Конфигуратор", this.Konfigurator_Click);
             this.Tabs.Add(this.tab1);
             this.Load += new RibbonUIEventHandler(this.Ribbon1_Load);
         }

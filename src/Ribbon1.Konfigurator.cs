@@ -8,7 +8,7 @@ namespace ZenbeNo
         /// Starts the executable only when IsProcessOpen finds no process by that name, so repeated
         /// clicks do not launch a second copy.
         /// </summary>
-        private void button5_Click(object sender, Microsoft.Office.Tools.Ribbon.RibbonControlEventArgs e)
+        private void Konfigurator_Click(object sender, Microsoft.Office.Tools.Ribbon.RibbonControlEventArgs e)
         {
             string userProfilePath = Environment.GetFolderPath(Environment.SpecialFolder.UserProfile);
 

@@ -29,7 +29,7 @@ namespace ZenbeNo
                 // is treated as already filled and is cleared first, so the next check sees fewer
                 // than 7 rows and the load goes on.
                 if (Border(sheet_mark.Name, 3) >= 7)
-                    btnClearSpec_Click(button4, e);
+                    btnClearSpec_Click(btnClearSpec, e);
                 if (Border(sheet_mark.Name, 3) < 7)
                 {
                     OpenFileDialog openFileDialog1 = new OpenFileDialog();

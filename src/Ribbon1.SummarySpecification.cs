@@ -37,7 +37,7 @@ namespace ZenbeNo
                 {
                     // Prices are refreshed before the quantities are read. When the structure
                     // check fails, the method returns without building anything.
-                    RefreshPrice_Click(button8, e);
+                    RefreshPrice_Click(RefreshPrice, e);
                 }
                 else
                 {

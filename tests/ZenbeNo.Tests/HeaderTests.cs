@@ -110,9 +110,9 @@ namespace ZenbeNo.Tests
             var filled = state(spec);
             Assert.NotEqual(fresh, filled);
 
-            addin.Click("button4", DialogResult.No);
+            addin.Click("btnClearSpec", DialogResult.No);
             Assert.Equal(filled, state(spec));
-            addin.Click("button4", DialogResult.Yes);
+            addin.Click("btnClearSpec", DialogResult.Yes);
             Assert.Equal(fresh, state(spec));
         }
     }

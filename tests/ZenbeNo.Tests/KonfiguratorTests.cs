@@ -23,9 +23,9 @@ namespace ZenbeNo.Tests
         public void TheConfiguratorIsStartedOnce()
         {
             Assert.Empty(Running());
-            addin.Click("button5");
+            addin.Click("Konfigurator");
             Assert.Single(Running());
-            addin.Click("button5");
+            addin.Click("Konfigurator");
             Assert.Single(Running());
             Assert.Empty(addin.Messages);
         }
@@ -34,7 +34,7 @@ namespace ZenbeNo.Tests
         public void WithoutTheProgramTheFailureIsShown()
         {
             File.Move(Program, Program + ".bak");
-            try { addin.Click("button5"); }
+            try { addin.Click("Konfigurator"); }
             finally { File.Move(Program + ".bak", Program); }
             Assert.Contains("Win32Exception", Assert.Single(addin.Messages));
             Assert.Empty(Running());

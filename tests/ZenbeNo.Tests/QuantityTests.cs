@@ -53,7 +53,7 @@ namespace ZenbeNo.Tests
         public void RefreshMultipliesEachItemByItsConfigurationAndProduct()
         {
             var spec = TwoProducts();
-            addin.Click("button8");
+            addin.Click("RefreshPrice");
             Assert.Equal(new[] { "Количество обновлено до границы спецификации (строка 23)." }, addin.Messages);
             Assert.Equal(new object[] { 6.0, 12.0, 8.0, 30.0, 5.0, 10.0 }, Totals(spec, 7, 8, 12, 18, 22, 23));
         }
@@ -63,11 +63,11 @@ namespace ZenbeNo.Tests
         {
             var spec = TwoProducts();
             Row(spec, 9, null, 1);
-            addin.Click("button8");
+            addin.Click("RefreshPrice");
             Assert.Equal(new[] { 9, 2 }, new[] { addin.Excel.ActiveCell.Row, addin.Excel.ActiveCell.Column });
             spec.Range["D9"].Value = null;
             spec.Range["D3"].Value = null;
-            addin.Click("button8");
+            addin.Click("RefreshPrice");
             Assert.Equal(new[] { "В строке 9 не указан артикул", "Не указано общее количество продуктов в строке 3" }, addin.Messages);
             Assert.Equal(new[] { 3, 4 }, new[] { addin.Excel.ActiveCell.Row, addin.Excel.ActiveCell.Column });
             Assert.Equal(new object[] { null, null }, Totals(spec, 7, 23));
@@ -91,7 +91,7 @@ namespace ZenbeNo.Tests
             Row(spec, 8, 4711.0, 2);
             Row(spec, 9, 999.0, 1);
             Row(spec, 10, "VV-100", 3);
-            addin.Click("button8");
+            addin.Click("RefreshPrice");
             Assert.Equal(new[] { "В строке 9 отсутствует описание. Проверьте указанный артикул." }, addin.Messages);
 
             spec.Range["B9", "F9"].ClearContents();
