@@ -23,8 +23,8 @@ namespace ZenbeNo
             // The invariant culture keeps the dots as separators whatever the user's regional
             // settings are.
             string by_date = dt.ToString("dd.MM.yyyy", CultureInfo.InvariantCulture);
-            string TodayFile = path + by_date + ".zip";
-            if (!RemoteFileExists(TodayFile))
+            string archiveUrl = path + by_date + ".zip";
+            if (!RemoteFileExists(archiveUrl))
             {
                 int i = -1;
                 // Steps back one day per pass, starting from yesterday, and stops at the first
@@ -33,9 +33,9 @@ namespace ZenbeNo
                 {
                     DateTime dt2 = DateTime.Today.AddDays(i);
                     by_date = dt2.ToString("dd.MM.yyyy", CultureInfo.InvariantCulture);
-                    TodayFile = path + by_date + ".zip";
+                    archiveUrl = path + by_date + ".zip";
                     i--;
-                } while (RemoteFileExists(TodayFile) == false && i >= -365);
+                } while (RemoteFileExists(archiveUrl) == false && i >= -365);
             }
             return by_date;
 

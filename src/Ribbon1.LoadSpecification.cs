@@ -124,7 +124,7 @@ namespace ZenbeNo
             }
             else
             {
-                ZenbeNo_SystemMessage ZenbeNo_SystemMessage = new ZenbeNo_SystemMessage("Функция доступна в книге с разметкой, соответствующей типовой спецификации, на листе \"Спецификация\" ");
+                new ZenbeNo_SystemMessage("Функция доступна в книге с разметкой, соответствующей типовой спецификации, на листе \"Спецификация\" ");
             }
             Globals.ThisAddIn.Application.ScreenUpdating = true;
         }
